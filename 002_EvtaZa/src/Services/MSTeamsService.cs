@@ -1,0 +1,235 @@
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Graph;
+using EvtaZa.Data.GeneratedModels;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading.Tasks;
+
+
+namespace EvtaZa.Services
+{
+    /// <summary>
+    /// Wraps Graph calls for the group drive and the signed-in user's calendar. GroupID is filled
+    /// only by GetGraphService, so the drive methods must be called on the client it returns.
+    /// </summary>
+    public class MSTeamsService
+    {
+        public MSTeamsService(IConfiguration configuration)
+        {
+            Configuration = configuration;
+        }
+
+        public IConfiguration Configuration { get; }
+
+        private readonly ScheduleMeetingService _scheduleMeetingService = new ScheduleMeetingService();
+        string GroupID = "";
+        string ClientId = "";
+
+        public async Task<string> GetToken()
+        {
+            string resource = Configuration.GetSection("MSGraphSettings").GetSection("resource").Value;
+            string scope = Configuration.GetSection("MSGraphSettings").GetSection("scope").Value;
+            string clientId = Configuration.GetSection("MSGraphSettings").GetSection("clientId").Value;
+            string clientSecret = Configuration.GetSection("MSGraphSettings").GetSection("clientSecret").Value;
+            string tenantId = Configuration.GetSection("MSGraphSettings").GetSection("TenantID").Value;
+
+            HttpClient httpClient = new HttpClient();
+            // Client-credentials grant for the v1 token endpoint; every value is escaped because
+            // the body is form-urlencoded.
+            string bodyString = $"client_id={Uri.EscapeDataString(clientId)}" +
+                    $"&scope={Uri.EscapeDataString(scope)}" +
+                    $"&client_secret={Uri.EscapeDataString(clientSecret)}" +
+                    $"&grant_type=client_credentials" +
+                    $"&resource={Uri.EscapeDataString(resource)}";
+            var tokenEndpoint = $"https://login.microsoftonline.com/{Uri.EscapeDataString(tenantId)}/oauth2/token";
+            var httpContent = new StringContent(bodyString, Encoding.UTF8, "application/x-www-form-urlencoded");
+            // Blocks on .Result inside an async method, so the calling thread waits for the token
+            // request.
+            var response = httpClient.PostAsync(tokenEndpoint, httpContent).Result.Content.ReadAsStringAsync().Result;
+            // The token is cut out of the raw JSON rather than parsed: it starts 15 characters
+            // after the matched key and the last 2 characters are dropped. This only works while
+            // access_token is the final property, so the response ends with the closing quote and
+            // brace.
+            var token1 = response.Substring(response.IndexOf("access_token\":\"")+15);
+            string token = token1.Substring(0, token1.Length - 2);
+
+            return await Task.FromResult(token);
+        }
+        public Task<DelegateAuthenticationProvider> GetAuthProvider(string Token)
+        {
+            DelegateAuthenticationProvider AuthProvider = new DelegateAuthenticationProvider(
+
+             (requestmessage) =>
+               {
+                   // The same token is attached to every request, so a client built here stops
+                   // working once that token expires.
+                   requestmessage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", Token);
+                   return Task.FromResult(0);
+               });
+            return Task.FromResult(AuthProvider);
+        }
+        public Task<GraphServiceClient> GetGraphService(DelegateAuthenticationProvider AuthProvider)
+        {
+            // Side effect relied on by every drive method below: they address Groups[GroupID].
+            GroupID = Configuration.GetSection("MSGraphSettings").GetSection("GroupID").Value;
+
+            GraphServiceClient GraphService = new GraphServiceClient(AuthProvider);
+            return Task.FromResult(GraphService);
+        }
+        public Task<string> GetClientId()
+        {
+            ClientId = Configuration.GetSection("MSGraphSettings").GetSection("clientId").Value;
+            return Task.FromResult(ClientId);
+        }
+        /// <summary>
+        /// Creates each missing segment of a slash-separated path one level at a time. For "a/b/c"
+        /// it checks "a", then "a/b", then "a/b/c", creating any segment that is absent under its
+        /// parent.
+        /// </summary>
+        public async Task CreateUserFolder(GraphServiceClient GraphService, string foldername)
+        {
+            string[] folders = foldername.Split(new[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
+            var Parentfolder = GraphService.Groups[GroupID].Drive.Root;
+            string folderpath = "";
+            foreach (var folder in folders)
+            {
+                folderpath = $"{folderpath}{(String.IsNullOrEmpty(folderpath) ? "" : "/")}{folder}";
+                var subfolderbuilder = GraphService.Groups[GroupID].Drive.Root.ItemWithPath(folderpath);
+                DriveItem subfolder;
+                try
+                {
+                    subfolder = (await subfolderbuilder.Request().GetAsync());
+                }
+                catch
+                {
+                    subfolder = null;
+                }
+                if (subfolder == null)
+                {
+                    var subParentfolder = Parentfolder.Children.Request();
+                    var subNewfoldeitem = await subParentfolder.AddAsync(new DriveItem()
+                    {
+                        Name = folder,
+                        Folder = new Folder()
+                    });
+                    // The builder is rebuilt by path so the next segment is created under the
+                    // folder just added.
+                    subfolderbuilder = GraphService.Groups[GroupID].Drive.Root.ItemWithPath(folderpath);
+                }
+                Parentfolder = subfolderbuilder;
+            }
+
+        }
+        public async Task UploadFile(GraphServiceClient GraphService, Stream FileStream, string FolderPath)
+        {
+            // The path must include the file name; PUT to Content creates the file or replaces an
+            // existing one.
+            var driveItem = GraphService.Groups[GroupID].Drive.Root.ItemWithPath(FolderPath).Content.Request();
+            await driveItem.PutAsync<DriveItem>(FileStream);
+        }
+        public async Task<DriveItem[]> GetFiles(GraphServiceClient GraphService, string FolderPath)
+        {
+            // Only the first page of children returned by Graph is read.
+            var drivewithpath = (await GraphService.Groups[GroupID].Drive.Root.ItemWithPath(FolderPath).Children.Request().GetAsync());
+            var FileList = new List<DriveItem>();
+            foreach (var driveItem in drivewithpath)
+            {
+                FileList.Add(driveItem);
+            }
+            return FileList.ToArray();
+        }
+        public async Task<DriveItem[]> GetFolderFiles(GraphServiceClient GraphService, string FolderPath)
+        {
+            var Files = await GetFiles(GraphService, FolderPath);
+            return Files;
+        }
+        public async Task DeleteFile(GraphServiceClient GraphService, string ItemPath)
+        {
+            var driveItem = GraphService.Groups[GroupID].Drive.Root.ItemWithPath(ItemPath).Request();
+            await driveItem.DeleteAsync();
+        }
+        public async Task<string> GetFileDownloadUrl(GraphServiceClient GraphService, string ItemPath)
+        {
+
+            DriveItem driveItem = await GraphService.Groups[GroupID].Drive.Root.ItemWithPath(ItemPath).Request().GetAsync();
+            object value = null;
+            driveItem.AdditionalData?.TryGetValue("@microsoft.graph.downloadUrl", out value);
+
+            // Throws if the item carries no download URL, for example a folder, because value
+            // stays null.
+            return value.ToString();
+        }
+        public async Task ScheduleTeamsMeeting(GraphServiceClient GraphService, string subject, string content, DateTime StartDate, DateTime EndDate, int exemptionId, List<Attendee> AttendeesList)
+        {
+            var @event = new Event()
+            {
+                Subject = subject,
+                Body = new ItemBody
+                {
+                    ContentType = BodyType.Html,
+                    Content = content
+                },
+                Start = DateTimeTimeZone.FromDateTime(StartDate, "South Africa Standard Time"),
+                End = DateTimeTimeZone.FromDateTime(EndDate, "South Africa Standard Time"),
+                Location = new Location
+                {
+                    DisplayName = "Online"
+                },
+                Attendees = AttendeesList,
+                IsOnlineMeeting = true,
+                OnlineMeetingProvider = OnlineMeetingProviderType.TeamsForBusiness
+            };
+
+            Event eventResponse = default(Event);
+            // Created on Me, so the client needs a signed-in user context for this call.
+            eventResponse = await GraphService.Me.Events.Request().AddAsync(@event);
+            if (eventResponse != null)
+            {
+                var scheduleMeeting = new ExemptionMeetings();
+                scheduleMeeting.ExemptionId = exemptionId;
+                scheduleMeeting.ExemptionMeetingSubject = subject;
+                scheduleMeeting.ExemptionmeetingDescription = content;
+                scheduleMeeting.TeamsMeetingLink = eventResponse.WebLink;
+                scheduleMeeting.ExemptionMeetingStartDate = StartDate;
+                scheduleMeeting.ExemptionMeetingEndDate = EndDate;
+                scheduleMeeting.Scheduled = true;
+                // Attendees without an address add empty entries between the semicolons.
+                scheduleMeeting.ExemptionMeetingAttendeesEmail = string.Join(";", AttendeesList.Select(a => a?.EmailAddress?.Address));
+
+                // The save result is ignored, so a meeting can exist in the calendar with no
+                // database row.
+                var roleresult = await _scheduleMeetingService.CreateScheduleTeamsMeeting(scheduleMeeting);
+            }
+        }
+        public async Task<Event[]> GetMeetings(GraphServiceClient GraphService)
+        {
+            var events = (await GraphService.Me.Events.Request().GetAsync());
+            var EventsList = new List<Event>();
+            foreach (var driveItem in events)
+            {
+                // Keeps non-cancelled events starting now or later; Graph's start string is parsed
+                // with the server's culture and compared with local time.
+                if (driveItem.IsCancelled != true && DateTime.Compare(Convert.ToDateTime(driveItem.Start.DateTime), DateTime.Now) >= 0)
+                    EventsList.Add(driveItem);
+            }
+            return EventsList.ToArray();
+        }
+        public async Task<Event[]> GetScheduledMeetings(GraphServiceClient GraphService)
+        {
+            var meetings = await GetMeetings(GraphService);
+            return meetings;
+        }
+        public Task<string> GetMGTRedirectUri()
+        {
+            var url = Configuration.GetSection("MGTSettings").GetSection("redirectUri").Value;
+            return Task.FromResult(url);
+        }
+    }
+}
