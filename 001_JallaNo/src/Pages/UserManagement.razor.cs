@@ -78,7 +78,6 @@ namespace JallaNo.Pages
         private void RenderTabs(RenderTreeBuilder builder)
         {
             builder.OpenComponent<RadzenTabs>(0);
-            builder.AddAttribute(1, "TabPosition", TabPosition.Top);
             // Client mode renders the content of all three tabs up front and switches between them
             // in the browser. All grids exist at once and all share the same loaded data.
             builder.AddAttribute(2, "RenderMode", TabRenderMode.Client);
@@ -139,7 +138,6 @@ namespace JallaNo.Pages
             builder.AddAttribute(4, "AllowSorting", true);
             builder.AddAttribute(5, "PageSize", 5);
             builder.AddAttribute(6, "AllowPaging", true);
-            builder.AddAttribute(7, "PagerHorizontalAlign", HorizontalAlign.Left);
             builder.AddAttribute(8, "ShowPagingSummary", true);
             builder.AddAttribute(9, "Data", (IEnumerable<Commissioner>)AllCommissioners);
             builder.AddAttribute(10, "LogicalFilterOperator", LogicalFilterOperator.Or);
@@ -165,7 +163,6 @@ namespace JallaNo.Pages
             builder.AddAttribute(4, "AllowSorting", true);
             builder.AddAttribute(5, "PageSize", 5);
             builder.AddAttribute(6, "AllowPaging", true);
-            builder.AddAttribute(7, "PagerHorizontalAlign", HorizontalAlign.Left);
             builder.AddAttribute(8, "ShowPagingSummary", true);
             builder.AddAttribute(9, "Data", (IEnumerable<CaseManagementOfficer>)AllCaseManagementOfficers);
             builder.AddAttribute(10, "LogicalFilterOperator", LogicalFilterOperator.Or);

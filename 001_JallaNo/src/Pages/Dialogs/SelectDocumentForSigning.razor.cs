@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Graph;
 using JallaNo.Data;
-using JallaNo.Data.AppServices;
 using JallaNo.Data.FormModels;
 using JallaNo.Data.GeneratedModels;
 using JallaNo.Data.Services;
