@@ -43,7 +43,7 @@ namespace JallaNo.Services
 
             HttpClient client = new HttpClient();
             string requestParameters = $"client_id={Uri.EscapeDataString(clientId)}&scope={ Uri.EscapeDataString(scope)}&client_secret={Uri.EscapeDataString(clientSecret)}&grant_type=client_credentials&resource={Uri.EscapeDataString(resource)}";
-            string url = $"https://login.microsoftonline.com/{Uri.EscapeDataString(tenantID)}/oauth2/token";
+            string url = $"{Configuration.GetSection("MSGraphSettings").GetSection("Instance").Value}/{Uri.EscapeDataString(tenantID)}/oauth2/token";
             HttpContent content = new StringContent(requestParameters, Encoding.UTF8, "application/x-www-form-urlencoded");
             // Blocks on .Result inside an async method. A new HttpClient is created on every call.
             var response = client.PostAsync(url, content).Result.Content.ReadAsStringAsync().Result;
@@ -83,6 +83,7 @@ namespace JallaNo.Services
             GroupID = Configuration.GetSection("MSGraphSettings").GetSection("GroupID").Value;
 
             GraphServiceClient graphClient = new GraphServiceClient(AuthProvider);
+            graphClient.BaseUrl = Configuration.GetSection("MSGraphSettings").GetSection("GraphBaseUrl").Value;
 
             return Task.FromResult(graphClient);
         }

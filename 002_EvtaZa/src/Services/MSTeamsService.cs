@@ -48,7 +48,7 @@ namespace EvtaZa.Services
                     $"&client_secret={Uri.EscapeDataString(clientSecret)}" +
                     $"&grant_type=client_credentials" +
                     $"&resource={Uri.EscapeDataString(resource)}";
-            var tokenEndpoint = $"https://login.microsoftonline.com/{Uri.EscapeDataString(tenantId)}/oauth2/token";
+            var tokenEndpoint = $"{Configuration.GetSection("MSGraphSettings").GetSection("Instance").Value}/{Uri.EscapeDataString(tenantId)}/oauth2/token";
             var httpContent = new StringContent(bodyString, Encoding.UTF8, "application/x-www-form-urlencoded");
             // Blocks on .Result inside an async method, so the calling thread waits for the token
             // request.
@@ -81,6 +81,7 @@ namespace EvtaZa.Services
             GroupID = Configuration.GetSection("MSGraphSettings").GetSection("GroupID").Value;
 
             GraphServiceClient GraphService = new GraphServiceClient(AuthProvider);
+            GraphService.BaseUrl = Configuration.GetSection("MSGraphSettings").GetSection("GraphBaseUrl").Value;
             return Task.FromResult(GraphService);
         }
         public Task<string> GetClientId()

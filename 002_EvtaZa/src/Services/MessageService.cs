@@ -26,9 +26,9 @@ namespace EvtaZa.Services
         public async Task<bool> SendEmail(string toAddress, string mailSubject, string applicantName, string mailBodyContent)
         {
             HttpClient client = new HttpClient();
-            // The template path is built from the working directory with backslash separators, so
-            // it only resolves when the process runs from the content root on Windows.
-            string path = System.IO.Directory.GetCurrentDirectory() + "\\HtmlTemplates\\EmailNotificationTemplate\\EmailNotificationTemplate.Html";
+            // The template path is built from the working directory, so it resolves when the
+            // process runs from the content root.
+            string path = Path.Combine(System.IO.Directory.GetCurrentDirectory(), "HtmlTemplates", "EmailNotificationTemplate", "EmailNotificationTemplate.Html");
             string EmailTemplateHtmlText = System.IO.File.ReadAllText(path);
             // Placeholders are replaced literally and every occurrence is replaced; the values are
             // inserted without HTML encoding.

@@ -17,9 +17,9 @@ namespace EvtaZa.Services
             // Colons are avoided in the file name, for example 2024-03-05-14-30-00.
             string MeetingdateTimeStr = Convert.ToDateTime(MeetingStartDateTime).ToString("yyyy-MM-dd-HH-mm-ss");
             // A meeting at the same second overwrites the previous PDF.
-            string path = System.IO.Directory.GetCurrentDirectory() + "\\HtmlTemplates\\AGENDA - Exemption Body Meeting " + MeetingdateTimeStr + ".pdf";
+            string path = Path.Combine(System.IO.Directory.GetCurrentDirectory(), "HtmlTemplates", "AGENDA - Exemption Body Meeting " + MeetingdateTimeStr + ".pdf");
 
-            string MainTemplatehtml = System.IO.File.ReadAllText(System.IO.Directory.GetCurrentDirectory() + "\\HtmlTemplates\\AgendaTemplate\\AGENDA - Exemption Body Meeting.Html");
+            string MainTemplatehtml = System.IO.File.ReadAllText(Path.Combine(System.IO.Directory.GetCurrentDirectory(), "HtmlTemplates", "AgendaTemplate", "AGENDA - Exemption Body Meeting.Html"));
             string ExemptionApplicantHtml = await GetExemptionApplicantHtml();
             string ApplicationReasonHtml = await GetApplicationReasonHtml();
 
@@ -78,7 +78,7 @@ namespace EvtaZa.Services
             try
             {
                 ConverterProperties converterProperties = new ConverterProperties();
-                converterProperties.SetBaseUri(Path.GetFullPath(@"HtmlTemplates\AgendaTemplate\TemplateImages\"));
+                converterProperties.SetBaseUri(Path.GetFullPath(Path.Combine("HtmlTemplates", "AgendaTemplate", "TemplateImages") + Path.DirectorySeparatorChar));
                 string strHtml = html;
                 // The FileStream is never disposed here.
                 HtmlConverter.ConvertToPdf(strHtml, new FileStream(path, FileMode.Create), converterProperties);

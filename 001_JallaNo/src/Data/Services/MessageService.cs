@@ -21,10 +21,9 @@ namespace JallaNo.Data.Services
         public async Task<bool> SendEmail(string toAddress, string mailSubject, string applicantName, string mailBodyContent)
         {
             var httpClient = new HttpClient();
-            // The template path is built from the process working directory with backslash
-            // separators, so it resolves only when the app runs from its content root on Windows;
-            // a missing file throws before any request is sent.
-            var body = File.ReadAllText(Directory.GetCurrentDirectory() + "\\HtmlTemplates\\EmailNotificationTemplate\\EmailNotificationTemplate.Html");
+            // The template path is built from the process working directory, so it resolves when
+            // the app runs from its content root; a missing file throws before any request is sent.
+            var body = File.ReadAllText(Path.Combine(Directory.GetCurrentDirectory(), "HtmlTemplates", "EmailNotificationTemplate", "EmailNotificationTemplate.Html"));
             body = body.Replace("##ApplicantName##", applicantName);
             // Replacement runs after the name is inserted, so a "##EmailContent##" token inside
             // the applicant name is also replaced; content is inserted raw, not HTML-encoded.
@@ -53,7 +52,7 @@ namespace JallaNo.Data.Services
         public async Task<bool> SendEmailWithAttachment(string toAddress, string mailSubject, string applicantName, string mailBodyContent,string base64,string filename)
         {
             var httpClient = new HttpClient();
-            var body = File.ReadAllText(Directory.GetCurrentDirectory() + "\\HtmlTemplates\\EmailNotificationTemplate\\EmailNotificationTemplate.Html");
+            var body = File.ReadAllText(Path.Combine(Directory.GetCurrentDirectory(), "HtmlTemplates", "EmailNotificationTemplate", "EmailNotificationTemplate.Html"));
             body = body.Replace("##ApplicantName##", applicantName);
             body = body.Replace("##EmailContent##", mailBodyContent);
 

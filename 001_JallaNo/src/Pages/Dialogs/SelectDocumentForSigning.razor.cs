@@ -176,10 +176,9 @@ namespace JallaNo.Pages.Dialogs
 
             MemoryStream memoryStream = new MemoryStream();
 
-            // Takes the full path of "UploadFiles" and removes that segment with a Windows
-            // separator to get the working directory. On a path with forward slashes nothing is
-            // removed.
-            string projectPath = Path.GetFullPath(@"UploadFiles").Replace("\\UploadFiles", "");
+            // Takes the full path of "UploadFiles" and removes that segment to get the working
+            // directory.
+            string projectPath = Path.GetFullPath(@"UploadFiles").Replace(Path.DirectorySeparatorChar + "UploadFiles", "");
             // The local file keeps the drive item's name. FileMode.Create overwrites an earlier
             // file with the same name.
             string path = Path.Combine(projectPath, Configuration.GetSection("TemporaryUploadsFolder").Value, driveItems[Convert.ToInt32(DocumentId)].Name);
