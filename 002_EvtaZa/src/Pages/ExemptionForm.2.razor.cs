@@ -8,9 +8,7 @@ using Microsoft.Extensions.Configuration;
 using MudBlazor;
 using Newtonsoft.Json;
 using EvtaZa.Data;
-using EvtaZa.Data.DTOModels;
 using EvtaZa.Data.GeneratedModels;
-using EvtaZa.Data.ViewModels;
 using Radzen;
 using Radzen.Blazor;
 using System;
@@ -574,14 +572,14 @@ namespace EvtaZa.Pages
             builder.OpenElement(3, "div");
             builder.AddAttribute(4, "class", "col-md-12");
             builder.AddMarkupContent(5, "<label>LevyNo</label>");
-            builder.OpenComponent<MudChipSet>(6);
+            builder.OpenComponent<MudChipSet<string>>(6);
             builder.AddAttribute(7, "AllClosable", true);
             builder.AddAttribute(8, "ChildContent", (RenderFragment)(chips =>
             {
                 foreach (LevyNumber levyNumber in levyNumbers)
                 {
-                    chips.OpenComponent<MudChip>(9);
-                    chips.AddAttribute(10, "OnClose", EventCallback.Factory.Create<MudChip>(this, () => closeLevyNumber(levyNumber)));
+                    chips.OpenComponent<MudChip<string>>(9);
+                    chips.AddAttribute(10, "OnClose", EventCallback.Factory.Create<MudChip<string>>(this, () => closeLevyNumber(levyNumber)));
                     chips.AddAttribute(11, "Text", levyNumber.LevyNo_LevyNumber);
                     chips.CloseComponent();
                 }
@@ -792,7 +790,7 @@ namespace EvtaZa.Pages
             builder.AddAttribute(9, "Size", MudBlazor.Size.Small);
             builder.AddAttribute(10, "Variant", MudBlazor.Variant.Filled);
             builder.AddAttribute(11, "Color", MudBlazor.Color.Primary);
-            builder.AddAttribute(12, "StartIcon", MudBlazor.Icons.Filled.CloudUpload);
+            builder.AddAttribute(12, "StartIcon", MudBlazor.Icons.Material.Filled.CloudUpload);
             builder.AddAttribute(13, "for", inputId);
             builder.AddAttribute(14, "ChildContent", (RenderFragment)(content => content.AddMarkupContent(15, "Select Files")));
             builder.CloseComponent();
@@ -810,16 +808,16 @@ namespace EvtaZa.Pages
                     text.AddContent(21, ":");
                 }));
                 builder.CloseComponent();
-                builder.OpenComponent<MudList>(22);
-                builder.AddAttribute(23, "Size", "Size.Small");
+                builder.OpenComponent<MudList<string>>(22);
+                builder.AddAttribute(23, "Size", MudBlazor.Size.Small);
                 builder.AddAttribute(24, "Dense", true);
                 builder.AddAttribute(25, "ChildContent", (RenderFragment)(list =>
                 {
                     foreach (IBrowserFile file in selectedFiles)
                     {
-                        list.OpenComponent<MudListItem>(26);
-                        list.AddAttribute(27, "Icon", MudBlazor.Icons.Filled.AttachFile);
-                        list.AddAttribute(28, "Size", "Size.Small");
+                        list.OpenComponent<MudListItem<string>>(26);
+                        list.AddAttribute(27, "Icon", MudBlazor.Icons.Material.Filled.AttachFile);
+                        list.AddAttribute(28, "Size", MudBlazor.Size.Small);
                         list.AddAttribute(29, "ChildContent", (RenderFragment)(item =>
                         {
                             item.AddContent(30, file.Name);

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
-using EvtaZa.Areas.Identity.Data;
 using EvtaZa.Data.FormModels;
 using EvtaZa.Data.GeneratedModels;
 using EvtaZa.Services;

@@ -12,15 +12,11 @@ using Radzen;
 using Radzen.Blazor;
 using Microsoft.AspNetCore.Components.Forms;
 using EvtaZa.Services;
-using EvtaZa.Services.Interfaces;
-using EvtaZa.Constants;
 using System.ComponentModel;
 using Microsoft.Graph;
 
 namespace EvtaZa.Pages
 {
-    [Route("/ExemptionForm")]
-    [Route("/ExemptionForm/{ExemptionId:int}/{ExemptionAffidavitId:int}/{ReviewInProgress:int}/{ReadOnly:int}")]
     public partial class ExemptionForm : ComponentBase
     {
         /// <summary>

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Graph;
 using EvtaZa.Data.GeneratedModels;
-using EvtaZa.Services.Models;
 using Radzen;
 using System;
 using System.Collections.Generic;

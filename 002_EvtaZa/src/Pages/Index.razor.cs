@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
-using EvtaZa.Constants;
 using EvtaZa.Data;
 using EvtaZa.Data.FormModels;
 using EvtaZa.Services;

@@ -41,10 +41,10 @@ namespace EvtaZa.Pages
         [Inject]
         private PDFService pdfService { get; set; }
         [Inject]
-        private MSTeamsService msTeamsService { get; set; }
+        private JallaNo.Services.MSTeamsService msTeamsService { get; set; }
         [Inject]
         private ExemptionService exemptionService { get; set; }
-        private SceduleMeetingFormModel sceduleMeetingFormModel = new SceduleMeetingFormModel();
+        private ScheduleMeetingFormModel sceduleMeetingFormModel = new ScheduleMeetingFormModel();
         private IEnumerable<string> Emails;
         private List<Attendee> attendees = new List<Attendee>();
         private Dictionary<DateTime, string> events = new Dictionary<DateTime, string>();
@@ -231,7 +231,7 @@ namespace EvtaZa.Pages
 
         private void ResetDialog()
         {
-            sceduleMeetingFormModel = new SceduleMeetingFormModel();
+            sceduleMeetingFormModel = new ScheduleMeetingFormModel();
         }
 
         /// <summary>

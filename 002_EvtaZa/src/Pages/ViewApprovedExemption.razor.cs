@@ -10,10 +10,8 @@ using Radzen;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
 using EvtaZa.Data.GeneratedModels;
-using EvtaZa.Models;
 using EvtaZa.Data;
 using Microsoft.AspNetCore.Authorization;
-using APP.Controllers;
 using MudBlazor;
 using System.Net.Http;
 using Microsoft.AspNetCore.StaticFiles;
@@ -21,9 +19,6 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Components.Authorization;
 using iText.Html2pdf;
 using System.IO;
-using iText.Kernel.Geom;
-using iText.Kernel.Pdf;
-using iText.Layout.Properties;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Forms;
 using System.Globalization;
@@ -214,7 +209,7 @@ namespace EvtaZa.Pages
             builder.AddAttribute(5, "class", "col-md-12");
             builder.AddAttribute(6, CssScope);
             builder.AddMarkupContent(7, $"<label {CssScope}>LevyNo</label>");
-            builder.OpenComponent<MudChipSet>(8);
+            builder.OpenComponent<MudChipSet<string>>(8);
             // With AllClosable set, every chip shows a close control that calls ClosedLevyNumber.
             builder.AddAttribute(9, "AllClosable", true);
             builder.AddAttribute(10, "ChildContent", (RenderFragment)(chipBuilder =>
@@ -223,8 +218,8 @@ namespace EvtaZa.Pages
                 // captures the id of that chip and no other.
                 foreach (var levyNumber in LevyNumbers)
                 {
-                    chipBuilder.OpenComponent<MudChip>(0);
-                    chipBuilder.AddAttribute(1, "OnClose", EventCallback.Factory.Create<MudChip>(this, () => ClosedLevyNumber(levyNumber.LevyNoID)));
+                    chipBuilder.OpenComponent<MudChip<string>>(0);
+                    chipBuilder.AddAttribute(1, "OnClose", EventCallback.Factory.Create<MudChip<string>>(this, () => ClosedLevyNumber(levyNumber.LevyNoID)));
                     chipBuilder.AddAttribute(2, "Text", levyNumber.LevyNo_LevyNumber);
                     chipBuilder.CloseComponent();
                 }

@@ -1,7 +1,7 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
-using EvtaZa.Data.CustomModels;
+using JallaNo.Data.CustomModels;
 using System;
 using System.Net.Http;
 using System.Text;
