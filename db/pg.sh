@@ -14,6 +14,6 @@ create_db() {
     [ "$2" = fresh ] && pg_admin "DROP DATABASE IF EXISTS \\\"$1\\\" WITH (FORCE)"
     if [ "$(pg_admin "SELECT 1 FROM pg_database WHERE datname='$1'")" != 1 ]; then
         pg_admin "CREATE DATABASE \\\"$1\\\" OWNER enterprise"
-        PGPASSWORD=enterprise psql -h 127.0.0.1 -U enterprise -d "$1" -v ON_ERROR_STOP=1 -q -f db/schema.sql
+        PGPASSWORD=enterprise psql -h 127.0.0.1 -U enterprise -d "$1" -v ON_ERROR_STOP=1 -q -o /dev/null -f db/schema.sql
     fi
 }

@@ -1,3 +1,8 @@
+using System;
+using Microsoft.Extensions.Configuration;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using EvtaZa;
 using EvtaZa.Data;
 using EvtaZa.Services;
