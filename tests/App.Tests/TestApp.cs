@@ -1,4 +1,8 @@
+using System;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using Bunit;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -8,17 +12,45 @@ namespace App.Tests
 {
     /// <summary>
     /// The program as Program.cs joins it, on the database that ./test.sh prepares (connection
-    /// strings from the environment). The working directory becomes the content root, where the
-    /// code finds appsettings.json and HtmlTemplates.
+    /// strings from the environment), with its outside URLs pointed at a StandIns server of its own
+    /// on a free port. The working directory becomes the content root, where the code finds
+    /// appsettings.json, HtmlTemplates and the temporary uploads folder.
     /// </summary>
     public static class TestApp
     {
+        public static readonly string StandInsUrl = StartStandIns();
+        public static readonly string StandInsData = Path.Combine(Path.GetTempPath(), "standins-" + Guid.NewGuid().ToString("N"));
         public static readonly WebApplicationFactory<Program> Factory = Start();
+
+        private static string StartStandIns()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Environment.SetEnvironmentVariable("MSGraphSettings__Instance", url);
+            Environment.SetEnvironmentVariable("MSGraphSettings__GraphBaseUrl", url + "/v1.0");
+            Environment.SetEnvironmentVariable("EmailAPISettings__PostURL", url + "/email/send");
+            Environment.SetEnvironmentVariable("EmailAPISettings__PostWithAttachmentURL", url + "/email/sendwithattachment");
+            Environment.SetEnvironmentVariable("BaseSigniflowEndPoint", url + "/signiflow/");
+            return url;
+        }
 
         private static WebApplicationFactory<Program> Start()
         {
+            var dll = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/StandIns/bin/Debug/net10.0/StandIns.dll"));
+            var standIns = Process.Start("dotnet", $"\"{dll}\" \"{StandInsData}\" --urls {StandInsUrl}");
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => standIns.Kill();
+            Eventually(() =>
+            {
+                try { using var probe = new TcpClient("127.0.0.1", new Uri(StandInsUrl).Port); return true; }
+                catch (SocketException) { return false; }
+            });
+
             var factory = new WebApplicationFactory<Program>();
-            Directory.SetCurrentDirectory(factory.Services.GetRequiredService<IWebHostEnvironment>().ContentRootPath);
+            var root = factory.Services.GetRequiredService<IWebHostEnvironment>().ContentRootPath;
+            Directory.SetCurrentDirectory(root);
+            Directory.CreateDirectory("data/TemporaryUploads");
             return factory;
         }
 
@@ -33,5 +65,19 @@ namespace App.Tests
             context.Services.AddFallbackServiceProvider(Factory.Services.CreateScope().ServiceProvider);
             return context;
         }
+
+        /// <summary>Waits up to 20 seconds for the condition, for work that the code starts without awaiting.</summary>
+        public static void Eventually(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.Elapsed > TimeSpan.FromSeconds(20)) throw new TimeoutException("The condition did not come true.");
+                System.Threading.Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>A service of the program from a new scope.</summary>
+        public static T Get<T>() => Factory.Services.CreateScope().ServiceProvider.GetRequiredService<T>();
     }
 }
