@@ -3,8 +3,9 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 . db/pg.sh
-create_db enterprise_test fresh
-export ConnectionStrings__DefaultConnection="Host=127.0.0.1;Port=5432;Database=enterprise_test;Username=enterprise;Password=enterprise"
+TEST_DB=${TEST_DB:-enterprise_test}
+create_db "$TEST_DB" fresh
+export ConnectionStrings__DefaultConnection="Host=127.0.0.1;Port=5432;Database=$TEST_DB;Username=enterprise;Password=enterprise"
 export ConnectionStrings__JallaNoContext="$ConnectionStrings__DefaultConnection"
 export ConnectionStrings__EvtaZaContext="$ConnectionStrings__DefaultConnection"
 dotnet test tests/App.Tests/App.Tests.csproj "$@"

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using Bunit;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -55,12 +56,15 @@ namespace App.Tests
         }
 
         /// <summary>A bUnit context signed in with the given roles, resolving services from the program.</summary>
-        public static BunitContext NewContext(params string[] roles)
+        public static BunitContext NewContext(params string[] roles) => NewContextAs("tester@example.com", roles);
+
+        /// <summary>The same, signed in under the given user name (see CreateUser).</summary>
+        public static BunitContext NewContextAs(string userName, params string[] roles)
         {
             var context = new BunitContext();
             context.JSInterop.Mode = JSRuntimeMode.Loose;
             var authorization = context.AddAuthorization();
-            authorization.SetAuthorized("tester@example.com");
+            authorization.SetAuthorized(userName);
             authorization.SetRoles(roles);
             context.Services.AddFallbackServiceProvider(Factory.Services.CreateScope().ServiceProvider);
             return context;
@@ -75,6 +79,15 @@ namespace App.Tests
                 if (watch.Elapsed > TimeSpan.FromSeconds(20)) throw new TimeoutException("The condition did not come true.");
                 System.Threading.Thread.Sleep(100);
             }
+        }
+
+        /// <summary>A registered account with a new e-mail address as its user name.</summary>
+        public static IdentityUser CreateUser()
+        {
+            var email = $"user-{Guid.NewGuid():N}@example.com";
+            var user = new IdentityUser { UserName = email, Email = email };
+            Get<UserManager<IdentityUser>>().CreateAsync(user, "Passw0rd!x").GetAwaiter().GetResult();
+            return user;
         }
 
         /// <summary>A service of the program from a new scope.</summary>
