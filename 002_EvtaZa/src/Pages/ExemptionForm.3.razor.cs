@@ -92,6 +92,7 @@ namespace EvtaZa.Pages
                             DateOfCreation = DateTime.Now,
                             ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
                             ExemptionStatusId = 6,
+                            ExemptionAffidavitID = exemptionApplicant.ExemptionAffidavitID,
                             ExemptionTypeId = NewExemptionForm.ExemptionTypeId,
                             EmployerAMemberOfMedicalAid = employerAMemberOfMedicalAid,
                             IsDeleted = false

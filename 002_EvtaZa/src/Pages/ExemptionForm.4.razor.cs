@@ -672,10 +672,9 @@ namespace EvtaZa.Pages
                     // what links it to the exemption below.
                     var LastExcemptionAffidavit = await exemptionService.GetLastExemptionAffidavit();
 
-                    // The exemption linked here is the latest one stored, not necessarily the one
-                    // identified by ExemptionId. The two match only if nothing else was created in
-                    // between.
-                    var lastExemption = await exemptionService.GetLatestExemption();
+                    // The exemption linked here is the one identified by ExemptionId, which every
+                    // caller has set to the saved application.
+                    var lastExemption = await exemptionService.GetExemption(ExemptionId);
 
                     // This rewrites the exemption from the form so it can carry the new
                     // ExemptionAffidavitID. The status is copied from the stored row, so the

@@ -482,6 +482,7 @@ namespace EvtaZa.Pages
                     DateOfCreation = DateTime.Now,
                     ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
                     ExemptionStatusId = 3,
+                    ExemptionAffidavitID = exemptionApplicant.ExemptionAffidavitID,
                     ExemptionTypeId = NewExemptionForm.ExemptionTypeId,
                     IsDeleted = false,
                     EmployerAMemberOfMedicalAid = employerAMemberOfMedicalAid
@@ -560,6 +561,7 @@ namespace EvtaZa.Pages
                     DateOfCreation = DateTime.Now,
                     ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
                     ExemptionStatusId = 4,
+                    ExemptionAffidavitID = exemptionApplicant.ExemptionAffidavitID,
                     ExemptionTypeId = NewExemptionForm.ExemptionTypeId,
                     IsDeleted = false,
                     EmployerAMemberOfMedicalAid = employerAMemberOfMedicalAid
