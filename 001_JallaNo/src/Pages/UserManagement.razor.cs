@@ -125,6 +125,8 @@ namespace JallaNo.Pages
                 AddColumn<Peruser>(columns, 4, "PeruserTitle", "Title");
                 AddActionColumn<Peruser>(columns, 5, "View / Edit Peruser", ViewEditPeruser, DeletePeruser);
             }));
+            // Radzen 3's pager below the rows keeps a stale count after a page change and hides itself.
+            builder.AddAttribute(9, "PagerPosition", PagerPosition.Top);
             builder.CloseComponent();
         }
 
@@ -138,6 +140,7 @@ namespace JallaNo.Pages
             builder.AddAttribute(4, "AllowSorting", true);
             builder.AddAttribute(5, "PageSize", 5);
             builder.AddAttribute(6, "AllowPaging", true);
+            builder.AddAttribute(7, "PagerPosition", PagerPosition.Top);
             builder.AddAttribute(8, "ShowPagingSummary", true);
             builder.AddAttribute(9, "Data", (IEnumerable<Commissioner>)AllCommissioners);
             builder.AddAttribute(10, "LogicalFilterOperator", LogicalFilterOperator.Or);
@@ -163,6 +166,7 @@ namespace JallaNo.Pages
             builder.AddAttribute(4, "AllowSorting", true);
             builder.AddAttribute(5, "PageSize", 5);
             builder.AddAttribute(6, "AllowPaging", true);
+            builder.AddAttribute(7, "PagerPosition", PagerPosition.Top);
             builder.AddAttribute(8, "ShowPagingSummary", true);
             builder.AddAttribute(9, "Data", (IEnumerable<CaseManagementOfficer>)AllCaseManagementOfficers);
             builder.AddAttribute(10, "LogicalFilterOperator", LogicalFilterOperator.Or);

@@ -149,6 +149,10 @@ namespace JallaNo.Pages
                 }
             }
             builder.CloseElement();
+            builder.OpenComponent<InputFile>(21);
+            builder.AddAttribute(22, "multiple", true);
+            builder.AddAttribute(23, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, OnInputFileChange));
+            builder.CloseComponent();
             builder.CloseElement();
 
             builder.AddMarkupContent(15, "<button type=\"submit\" class=\"btn btn-primary\">Update Dispute Award</button>");
@@ -260,10 +264,6 @@ namespace JallaNo.Pages
         {
             await _disputeAwardService.UpdateDisputeAward(ObjCase);
 
-            // Navigation is requested before the uploads and refresh callbacks below. Those steps
-            // still run afterwards within this handler.
-            NavigationManager.NavigateTo(@$"DisputeAwardManagement", false);
-
             if (selectedFiles != null)
             {
                 foreach (IBrowserFile file in selectedFiles)
@@ -285,6 +285,9 @@ namespace JallaNo.Pages
                     stream.Close();
                 }
             }
+
+            // The files are read from this page's file input, so navigation waits for the uploads.
+            NavigationManager.NavigateTo(@$"DisputeAwardManagement", false);
 
             StateHasChanged();
 

@@ -232,6 +232,8 @@ namespace JallaNo.Pages.Dialogs
                 // directory.
                 foreach (FileInfo file in directory.GetFiles()) file.Delete();
 
+                await RefreshData.InvokeAsync(true);
+
                 // Runs after Close, so the dialog re-renders in its closed state.
                 StateHasChanged();
         }
