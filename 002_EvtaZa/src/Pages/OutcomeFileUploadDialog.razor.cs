@@ -107,15 +107,11 @@ namespace EvtaZa.Pages
                 columns.AddAttribute(55, "Sortable", false);
                 columns.AddAttribute(56, "Template", (RenderFragment<DriveItem>)(file => actions =>
                 {
-                    // Fire-and-forget async call. The href below reads downloadUrl before this
-                    // lookup completes, so a row can get the URL of an earlier lookup (for another
-                    // file) or an empty string.
-                    GetOutcomeFileDownloadUrl(file.Name);
-
                     actions.OpenElement(57, "a");
                     actions.AddAttribute(58, "class", "btn btn-primary btn-sm");
                     actions.AddAttribute(59, "style", "margin-left:10px");
-                    actions.AddAttribute(60, "href", downloadUrl);
+                    // Looked up for each file when the table was reloaded.
+                    actions.AddAttribute(60, "href", downloadUrls.GetValueOrDefault(file.Name, ""));
                     actions.OpenComponent<RadzenIcon>(61);
                     actions.AddAttribute(62, "Icon", "file_download");
                     actions.CloseComponent();
@@ -208,7 +204,14 @@ namespace EvtaZa.Pages
         {
             try
             {
-                OutcomeFiles = await msTeamsService.GetFolderFiles(graphService, CreateOutcomesFolderP());
+                // An application has no Outcomes folder until it is made here.
+                await msTeamsService.CreateUserFolder(graphService, CreateOutcomesFolderP());
+                var files = await msTeamsService.GetFolderFiles(graphService, CreateOutcomesFolderP());
+                foreach (var file in files)
+                {
+                    downloadUrls[file.Name] = await GetOutcomeFileDownloadUrl(file.Name);
+                }
+                OutcomeFiles = files;
                 StateHasChanged();
             }
             catch (Exception ex)
@@ -218,20 +221,19 @@ namespace EvtaZa.Pages
 
         }
 
-        private string downloadUrl = "";
+        private Dictionary<string, string> downloadUrls = new Dictionary<string, string>();
         /// <summary>
-        /// Writes one shared field rather than returning a value, so concurrent calls for different
-        /// rows overwrite each other. Any failure leaves the URL empty.
+        /// Any failure gives an empty URL.
         /// </summary>
-        private async void GetOutcomeFileDownloadUrl(string FileName)
+        private async Task<string> GetOutcomeFileDownloadUrl(string FileName)
         {
             try
             {
-                downloadUrl = await msTeamsService.GetFileDownloadUrl(graphService, CreateOutcomesFileP(FileName));
+                return await msTeamsService.GetFileDownloadUrl(graphService, CreateOutcomesFileP(FileName));
             }
             catch (Exception)
             {
-                downloadUrl = "";
+                return "";
             }
 
         }

@@ -397,7 +397,8 @@ namespace EvtaZa.Pages
                 System.IO.File.Delete(PDFPath);
                 ShowDialog = false;
                 StateHasChanged();
-                NavigationManager.NavigateTo("/ManageExemptionsAdmin", false);
+                // A full load, so the lists are fetched again when the admin page is the one open.
+                NavigationManager.NavigateTo("/ManageExemptionsAdmin", true);
             }
             catch (System.Exception ex)
             {

@@ -361,6 +361,7 @@ namespace EvtaZa.Pages
                     exemptionApplicant = await exemptionService.GetExemption(ExemptionId);
                     PopulateExemptionForm();
                     exemptionApplicantArray[0] = exemptionApplicant;
+                    LevyNumbers = await exemptionService.GetExemptionLevyNumbers(ExemptionId);
                     // Forcing ReadOnly to 1 after a load overrides the route value.
                     // RenderTextField and RenderDateField then draw every field as a read-only
                     // input. With any other value, only fields flagged editableWhenNotReadOnly get
@@ -438,10 +439,9 @@ namespace EvtaZa.Pages
         {
             try
             {
-                // A fresh token is read from the browser on every open. It replaces the one taken
-                // from msTeamsService during initialization, and the auth provider and Graph
-                // client are rebuilt from it.
-                await SetMGToken();
+                // A fresh token is taken from msTeamsService on every open, and the auth provider
+                // and Graph client are rebuilt from it.
+                MGToken = await msTeamsService.GetToken();
 
                 AuthProvider = await msTeamsService.GetAuthProvider(MGToken);
                 GraphService = await msTeamsService.GetGraphService(AuthProvider);

@@ -1,0 +1,65 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Bunit;
+using EvtaZa.Pages;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace App.Tests
+{
+    public class ManageExemptionsAdminTests
+    {
+        [Fact]
+        public async Task EachTabListsItsApplicationsAndOpensThem()
+        {
+            var userId = TestApp.CreateUser().Id;
+            // status ids: 1 Submitted, 2 Details Missing, 3 Approved, 4 Declined, 6 Review In Progress, 7 Meeting Scheduled, 8 Meeting Held, 9 Draft
+            var submitted = await TestExemptions.Create(userId, 1, affidavitId: 12);
+            var inReview = await TestExemptions.Create(userId, 6);
+            var approved = await TestExemptions.Create(userId, 3);
+            var declined = await TestExemptions.Create(userId, 4);
+            var scheduled = await TestExemptions.Create(userId, 7);
+            var held = await TestExemptions.Create(userId, 8);
+            var draft = await TestExemptions.Create(userId, 9);
+            var missing = await TestExemptions.Create(userId, 2);
+            var deleted = await TestExemptions.Create(userId, 3);
+            await TestApp.Get<EvtaZa.Services.ExemptionService>().DeleteExemption(deleted.ExemptionId);
+            using var context = TestApp.NewContext("Admin");
+            var navigation = context.Services.GetRequiredService<NavigationManager>();
+
+            var page = context.Render<ManageExemptionsAdmin>();
+            page.Row(submitted.NameOfApplicant);
+
+            var panels = page.FindAll(".rz-tabview-panel").Select(p => p.TextContent).ToList();
+            var expected = new[] { new[] { submitted, inReview }, new[] { approved }, new[] { declined }, new[] { scheduled }, new[] { held } };
+            var all = new[] { submitted, inReview, approved, declined, scheduled, held, draft, missing, deleted };
+            for (var tab = 0; tab < 5; tab++)
+                foreach (var exemption in all)
+                    Assert.Equal(expected[tab].Contains(exemption), panels[tab].Contains(exemption.NameOfApplicant));
+            Assert.Contains("Review In Progress", page.Row(inReview.NameOfApplicant).TextContent);
+
+            page.Row(submitted.NameOfApplicant).ClickButton("Review");
+            Assert.EndsWith($"/ExemptionForm/{submitted.ExemptionId}/12/1/1", navigation.Uri);
+            page.Row(approved.NameOfApplicant).ClickButton("View");
+            Assert.EndsWith($"/ViewApprovedExemptionsDialog/{approved.ExemptionId}/1", navigation.Uri);
+        }
+
+        [Fact]
+        public async Task TheMeetingDialogInvitesEveryApprovedApplicant()
+        {
+            var userId = TestApp.CreateUser().Id;
+            var first = await TestExemptions.Create(userId, 3);
+            var second = await TestExemptions.Create(userId, 3);
+            using var context = TestApp.NewContext("Admin");
+            var page = context.Render<ManageExemptionsAdmin>();
+            page.Row(first.NameOfApplicant);
+
+            page.FindAll(".rz-tabview-panel")[1].ClickButton("Schedule a Microsoft Teams Meeting");
+
+            var attendees = page.Find("#ScheduleMeetingDialog textarea:not(#MeetingDescription)").GetAttribute("value");
+            Assert.Contains(first.Email + ";", attendees);
+            Assert.Contains(second.Email + ";", attendees);
+        }
+    }
+}
