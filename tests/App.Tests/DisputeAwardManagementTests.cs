@@ -80,7 +80,7 @@ namespace App.Tests
             page.WaitForAssertion(() => Assert.NotEmpty(page.FindComponents<RadzenDataGrid<DisputeAward>>()));
 
             page.FindAll("button").First(b => b.TextContent.Contains("Add New Dispute Award")).Click();
-            page.Find("#DispACmscaseNum").Change(caseNumber);
+            page.WaitForElement("#DispACmscaseNum").Change(caseNumber);
             page.Find("#DispAApplicantName").Change("Acme Ltd");
             page.FindAll(".modal .rz-dropdown-item").First(i => i.TextContent.Contains("Commissioner " + tag)).Click();
             page.FindAll(".modal .rz-dropdown-item").First(i => i.TextContent.Contains("Officer " + tag)).Click();

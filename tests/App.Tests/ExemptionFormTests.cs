@@ -80,9 +80,10 @@ namespace App.Tests
             var page = Review(context, applicant);
 
             page.FindAll("button").Single(b => b.TextContent == "Add Note").Click();
-            page.Find("#NoteTitle").Change("Levy proof");
+            page.WaitForElement("#NoteTitle").Change("Levy proof");
             page.Find("#NoteDescription").Change("Please upload the 2026 levy statement.");
             page.Find(".modal form").Submit();
+            TestApp.Eventually(() => Exemptions.GetUnReadExemptionNotes(applicant.ExemptionId).Result.Length == 1);
             var note = Exemptions.GetUnReadExemptionNotes(applicant.ExemptionId).Result.Single();
             Assert.Equal("Levy proof", note.ExemptionNoteTitle);
             Assert.Empty(page.FindAll(".modal"));

@@ -40,9 +40,9 @@ namespace App.Tests
             Assert.Contains("Review In Progress", page.Row(inReview.NameOfApplicant).TextContent);
 
             page.Row(submitted.NameOfApplicant).ClickButton("Review");
-            Assert.EndsWith($"/ExemptionForm/{submitted.ExemptionId}/12/1/1", navigation.Uri);
+            TestApp.Eventually(() => navigation.Uri.EndsWith($"/ExemptionForm/{submitted.ExemptionId}/12/1/1"));
             page.Row(approved.NameOfApplicant).ClickButton("View");
-            Assert.EndsWith($"/ViewApprovedExemptionsDialog/{approved.ExemptionId}/1", navigation.Uri);
+            TestApp.Eventually(() => navigation.Uri.EndsWith($"/ViewApprovedExemptionsDialog/{approved.ExemptionId}/1"));
         }
 
         [Fact]
@@ -57,7 +57,7 @@ namespace App.Tests
 
             page.FindAll(".rz-tabview-panel")[1].ClickButton("Schedule a Microsoft Teams Meeting");
 
-            var attendees = page.Find("#ScheduleMeetingDialog textarea:not(#MeetingDescription)").GetAttribute("value");
+            var attendees = page.WaitForElement("#ScheduleMeetingDialog textarea:not(#MeetingDescription)").GetAttribute("value");
             Assert.Contains(first.Email + ";", attendees);
             Assert.Contains(second.Email + ";", attendees);
         }

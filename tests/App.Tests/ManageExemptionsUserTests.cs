@@ -83,7 +83,7 @@ namespace App.Tests
 
             page.Row(mine.NameOfApplicant).ClickButton("History");
 
-            var items = page.FindAll("#ViewExemptionHistoryDialog .mud-timeline-item").Select(i => i.TextContent).ToList();
+            var items = page.WaitForElements("#ViewExemptionHistoryDialog .mud-timeline-item").Select(i => i.TextContent).ToList();
             Assert.Equal(2, items.Count);
             Assert.Contains("Application Review In Progress.", items[0]);
             Assert.Contains("Application Submitted", items[1]);
@@ -100,9 +100,9 @@ namespace App.Tests
             var page = context.Render<ManageExemptionsUser>();
 
             page.Row(edited.NameOfApplicant).ClickButton("Edit");
-            Assert.EndsWith($"/ExemptionForm/{edited.ExemptionId}/77/0/0", navigation.Uri);
+            TestApp.Eventually(() => navigation.Uri.EndsWith($"/ExemptionForm/{edited.ExemptionId}/77/0/0"));
             page.Find("h2").ParentElement.ClickButton("New Exemption Application");
-            Assert.EndsWith("/ExemptionForm", navigation.Uri);
+            TestApp.Eventually(() => navigation.Uri.EndsWith("/ExemptionForm"));
 
             page.Row(deleted.NameOfApplicant).ClickButton("Delete");
 

@@ -9,6 +9,10 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 
+// The tests share one program, database and StandIns server, and bUnit's synchronous clicks
+// wait on the renderer's dispatcher: they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace App.Tests
 {
     /// <summary>

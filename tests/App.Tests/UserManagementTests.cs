@@ -18,14 +18,13 @@ namespace App.Tests
             var email = $"peruser-{Guid.NewGuid():N}@example.com";
 
             page.FindAll("button").First(b => b.TextContent.Contains("Add New Peruser")).Click();
-            page.Find("#PeruserFirstname").Change("Thandi");
+            page.WaitForElement("#PeruserFirstname").Change("Thandi");
             page.Find("#PeruserSurname").Change("Nkosi");
             page.Find("#PeruserEmail").Change(email);
             page.Find("#PeruserTitle").Change("Ms");
             page.Find(".modal form").Submit();
 
-            using var scope = TestApp.Factory.Services.CreateScope();
-            Assert.Single(scope.ServiceProvider.GetRequiredService<JallaNoContext>().Peruser.Where(p => p.PeruserEmail == email));
+            TestApp.Eventually(() => TestApp.Get<JallaNoContext>().Peruser.Count(p => p.PeruserEmail == email) == 1);
             page.WaitForAssertion(() => Assert.Contains(email, page.Markup));
             Assert.Empty(page.FindAll(".modal"));
         }
@@ -38,7 +37,7 @@ namespace App.Tests
             var email = $"peruser-{Guid.NewGuid():N}@example.com";
 
             page.FindAll("button").First(b => b.TextContent.Contains("Add New Peruser")).Click();
-            page.Find("#PeruserSurname").Change("Nkosi");
+            page.WaitForElement("#PeruserSurname").Change("Nkosi");
             page.Find("#PeruserEmail").Change(email);
             page.Find(".modal form").Submit();
 

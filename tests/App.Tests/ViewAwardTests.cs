@@ -71,8 +71,8 @@ namespace App.Tests
             var page = Open(context, award);
 
             page.FindAll("button").First(b => b.TextContent == "Update Perusal Outcome").Click();
-            page.FindAll(".modal .rz-dropdown-item").First(i => i.TextContent.Contains("Rejected")).Click();
-            page.Find("#RejectedReason").Change("Wrong employer " + tag);
+            page.WaitForElements(".modal .rz-dropdown-item").First(i => i.TextContent.Contains("Rejected")).Click();
+            page.WaitForElement("#RejectedReason").Change("Wrong employer " + tag);
             page.FindAll(".modal button").First(b => b.TextContent == "Notify").Click();
 
             page.WaitForAssertion(() => Assert.Empty(page.FindAll(".modal")));

@@ -26,9 +26,9 @@ namespace App.Tests
             page.Find("#CMOEmail").Change("new-" + email);
             page.Find("form").Submit();
 
+            TestApp.Eventually(() => context.Services.GetRequiredService<NavigationManager>().Uri.EndsWith("/UserManagement"));
             var stored = TestApp.Get<JallaNoContext>().CaseManagementOfficer.Single(c => c.Id == id);
             Assert.Equal(("Ben Naidoo", "new-" + email), (stored.CMO, stored.CMOEmail));
-            Assert.EndsWith("/UserManagement", context.Services.GetRequiredService<NavigationManager>().Uri);
         }
     }
 }

@@ -27,9 +27,9 @@ namespace App.Tests
             page.Find("#ContactNo").Change("0829998888");
             page.Find("form").Submit();
 
+            TestApp.Eventually(() => context.Services.GetRequiredService<NavigationManager>().Uri.EndsWith("/UserManagement"));
             var stored = TestApp.Get<JallaNoContext>().Commissioner.Single(c => c.CommissionerID == id);
             Assert.Equal(("Sipho M. Dlamini", "0829998888", email), (stored.Name, stored.ContactNo, stored.EmailAddress));
-            Assert.EndsWith("/UserManagement", context.Services.GetRequiredService<NavigationManager>().Uri);
         }
     }
 }
