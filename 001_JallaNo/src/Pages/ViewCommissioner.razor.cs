@@ -1,92 +1,29 @@
 namespace JallaNo.Pages
 {
     using Microsoft.AspNetCore.Components;
-    using Microsoft.AspNetCore.Components.Forms;
     using Microsoft.AspNetCore.Components.Rendering;
     using JallaNo.Data.GeneratedModels;
-    using JallaNo.Data.Services;
-    using Radzen.Blazor;
-    using System;
-    using System.Linq.Expressions;
     using System.Threading.Tasks;
 
     /// <summary>Shows one commissioner for editing and stores the changes.</summary>
     [Route("/ViewCommissioner/{Id:int}")]
-    public class ViewCommissioner : ComponentBase
+    public class ViewCommissioner : ViewRecordPage<Commissioner>
     {
-        [Parameter]
-        public int Id { get; set; }
+        protected override string Title => "Commissioner";
+        protected override string RecordName => this.formModel.Name;
 
-        [Inject]
-        private NavigationManager NavigationManager { get; set; }
-
-        [Inject]
-        private DisputeAwardService _disputeAwardService { get; set; }
-
-        private Commissioner formModel { get; set; } = new Commissioner();
-
-        protected override void BuildRenderTree(RenderTreeBuilder builder)
+        protected override void BuildFields(RenderTreeBuilder builder)
         {
-            builder.OpenElement(0, "h2");
-            builder.AddContent(1, "View/Update Commissioner - ");
-            builder.AddContent(2, this.formModel.Name);
-            builder.CloseElement();
-
-            builder.OpenComponent<RadzenCard>(3);
-            builder.AddAttribute(4, "ChildContent", (RenderFragment)(cardBuilder =>
-            {
-                cardBuilder.OpenComponent<EditForm>(5);
-                cardBuilder.AddAttribute(6, "Model", this.formModel);
-                cardBuilder.AddAttribute(7, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, this.HandleValidSubmit));
-                cardBuilder.AddAttribute(8, "ChildContent", (RenderFragment<EditContext>)(context => formBuilder =>
-                {
-                    formBuilder.OpenComponent<DataAnnotationsValidator>(9);
-                    formBuilder.CloseComponent();
-                    this.BuildTextField(formBuilder, 10, "Name", "Commissioner Name: ", "Enter Commissioner Name",
-                        this.formModel.Name, value => this.formModel.Name = value, () => this.formModel.Name);
-                    this.BuildTextField(formBuilder, 11, "ContactNo", "Contact No: ", "Enter Contact No",
-                        this.formModel.ContactNo, value => this.formModel.ContactNo = value, () => this.formModel.ContactNo);
-                    this.BuildTextField(formBuilder, 12, "EmailAddress", "Email Address: ", "Enter Email Address",
-                        this.formModel.EmailAddress, value => this.formModel.EmailAddress = value, () => this.formModel.EmailAddress);
-                    formBuilder.AddMarkupContent(13, "<button type=\"submit\" class=\"btn btn-primary\">Update Commissioner</button>");
-                }));
-                cardBuilder.CloseComponent();
-            }));
-            builder.CloseComponent();
+            FormFields.TextField(builder, this, 0, "Name", "Commissioner Name: ", "Enter Commissioner Name",
+                this.formModel.Name, value => this.formModel.Name = value, () => this.formModel.Name);
+            FormFields.TextField(builder, this, 1, "ContactNo", "Contact No: ", "Enter Contact No",
+                this.formModel.ContactNo, value => this.formModel.ContactNo = value, () => this.formModel.ContactNo);
+            FormFields.TextField(builder, this, 2, "EmailAddress", "Email Address: ", "Enter Email Address",
+                this.formModel.EmailAddress, value => this.formModel.EmailAddress = value, () => this.formModel.EmailAddress);
         }
 
-        protected override async Task OnInitializedAsync()
-        {
-            this.formModel = await this._disputeAwardService.GetCommissionerFromId(this.Id);
-        }
+        protected override Task<Commissioner> Load(int id) => this._disputeAwardService.GetCommissionerFromId(id);
 
-        private async Task HandleValidSubmit()
-        {
-            await this._disputeAwardService.UpdateCommissioner(this.formModel);
-            this.NavigationManager.NavigateTo("UserManagement", false);
-        }
-
-        /// <summary>Renders a labelled text input with its validation message.</summary>
-        private void BuildTextField(RenderTreeBuilder builder, int sequence, string id, string label, string placeholder,
-            string value, Action<string> setValue, Expression<Func<string>> valueExpression)
-        {
-            builder.OpenRegion(sequence);
-            builder.OpenElement(0, "div");
-            builder.AddAttribute(1, "class", "form-group");
-            builder.AddMarkupContent(2, $"<label for=\"{id}\">{label}</label>");
-            builder.OpenComponent<InputText>(3);
-            builder.AddAttribute(4, "id", id);
-            builder.AddAttribute(5, "class", "form-control");
-            builder.AddAttribute(6, "placeholder", placeholder);
-            builder.AddAttribute(7, "Value", value);
-            builder.AddAttribute(8, "ValueChanged", EventCallback.Factory.Create<string>(this, setValue));
-            builder.AddAttribute(9, "ValueExpression", valueExpression);
-            builder.CloseComponent();
-            builder.OpenComponent<ValidationMessage<string>>(10);
-            builder.AddAttribute(11, "For", valueExpression);
-            builder.CloseComponent();
-            builder.CloseElement();
-            builder.CloseRegion();
-        }
+        protected override Task Update(Commissioner record) => this._disputeAwardService.UpdateCommissioner(record);
     }
 }
