@@ -16,15 +16,10 @@ namespace EvtaZa.Pages
 {
     /// <summary>All applications by status, with their notes, history, meetings and outcome files.</summary>
     [Route("/ManageExemptionsAdmin")]
-    public class ManageExemptionsAdmin : ComponentBase
+    public class ManageExemptionsAdmin : ExemptionListPage
     {
-        [Inject] private NavigationManager NavigationManager { get; set; }
-        [Inject] private NotificationService notificationService { get; set; }
         [Inject] private MSTeamsService msTeamsService { get; set; }
-        [Inject] private ExemptionService exemptionService { get; set; }
 
-        private ViewNotesDialog viewNotesDialog = new ViewNotesDialog();
-        private ViewExemptionHistoryDialog viewExemptionHistoryDialog = new ViewExemptionHistoryDialog();
         private ScheduleMeetingDialog scheduleMeetingDialog = new ScheduleMeetingDialog();
         private ViewMeetingsDialog viewMeetingsDialog = new ViewMeetingsDialog();
         private OutcomeFileUploadDialog outcomeFileUploadDialog = new OutcomeFileUploadDialog();
@@ -36,7 +31,8 @@ namespace EvtaZa.Pages
         private ExemptionApplicant[] DeclinedExemptions = new ExemptionApplicant[0];
         private ExemptionApplicant[] ScheduledExemptions = new ExemptionApplicant[0];
         private ExemptionApplicant[] HeldExemptions = new ExemptionApplicant[0];
-        private Dictionary<int, string> StatusNames = new Dictionary<int, string>();
+
+        protected override string RowButtonStyle => "margin:5px";
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -70,14 +66,7 @@ namespace EvtaZa.Pages
             }));
             builder.CloseComponent();
 
-            builder.OpenComponent<ViewNotesDialog>(3);
-            builder.AddAttribute(4, "ReloadExemptionGrid", EventCallback.Factory.Create(this, LoadData));
-            builder.AddComponentReferenceCapture(5, value => viewNotesDialog = (ViewNotesDialog)value);
-            builder.CloseComponent();
-
-            builder.OpenComponent<ViewExemptionHistoryDialog>(6);
-            builder.AddComponentReferenceCapture(7, value => viewExemptionHistoryDialog = (ViewExemptionHistoryDialog)value);
-            builder.CloseComponent();
+            RenderNotesAndHistoryDialogs(builder, 3);
 
             builder.OpenComponent<ScheduleMeetingDialog>(8);
             builder.AddAttribute(9, "graphService", GraphService);
@@ -127,7 +116,7 @@ namespace EvtaZa.Pages
                 columns.AddAttribute(6, "Title", "Status");
                 columns.AddAttribute(7, "Sortable", false);
                 columns.AddAttribute(8, "Template", (RenderFragment<ExemptionApplicant>)(exemption => cell =>
-                    cell.AddContent(0, exemption.ExemptionStatusId.HasValue ? StatusNames.GetValueOrDefault(exemption.ExemptionStatusId.Value) : null)));
+                    cell.AddContent(0, StatusName(exemption))));
                 columns.CloseComponent();
                 columns.OpenComponent<RadzenDataGridColumn<ExemptionApplicant>>(9);
                 columns.AddAttribute(10, "Title", "Actions");
@@ -143,34 +132,6 @@ namespace EvtaZa.Pages
                 }));
                 columns.CloseComponent();
             }));
-            builder.CloseComponent();
-            builder.CloseRegion();
-        }
-
-        private static void AddColumn(RenderTreeBuilder builder, int sequence, string property, string title, string format = null)
-        {
-            builder.OpenRegion(sequence);
-            builder.OpenComponent<RadzenDataGridColumn<ExemptionApplicant>>(0);
-            builder.AddAttribute(1, "Property", property);
-            builder.AddAttribute(2, "Title", title);
-            if (format != null)
-            {
-                builder.AddAttribute(3, "FormatString", format);
-            }
-            builder.CloseComponent();
-            builder.CloseRegion();
-        }
-
-        private void AddRowButton(RenderTreeBuilder builder, int sequence, string text, string icon, Action onClick)
-        {
-            builder.OpenRegion(sequence);
-            builder.OpenComponent<RadzenButton>(0);
-            builder.AddAttribute(1, "Text", text);
-            builder.AddAttribute(2, "Icon", icon);
-            builder.AddAttribute(3, "Size", ButtonSize.Small);
-            builder.AddAttribute(4, "ButtonStyle", ButtonStyle.Secondary);
-            builder.AddAttribute(5, "Style", "margin:5px");
-            builder.AddAttribute(6, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, onClick));
             builder.CloseComponent();
             builder.CloseRegion();
         }
@@ -198,38 +159,14 @@ namespace EvtaZa.Pages
         }
 
         /// <summary>Reloads every list and the names of the statuses they hold.</summary>
-        private async Task LoadData()
+        protected override async Task LoadData()
         {
             ExemptionsToReview = await exemptionService.GetAllExemptionsToReview();
             ApprovedExemptions = await exemptionService.GetAllApprovedExemptions();
             DeclinedExemptions = await exemptionService.GetAllDeclinedExemptions();
             ScheduledExemptions = await exemptionService.GetAllExemptionsWithScheduledMeetings();
             HeldExemptions = await exemptionService.GetAllExemptionsWithOutcomes();
-            foreach (var id in ExemptionsToReview.Concat(ApprovedExemptions).Concat(DeclinedExemptions).Concat(ScheduledExemptions).Concat(HeldExemptions)
-                .Where(e => e.ExemptionStatusId.HasValue).Select(e => e.ExemptionStatusId.Value).Distinct())
-            {
-                if (!StatusNames.ContainsKey(id))
-                {
-                    StatusNames[id] = (await exemptionService.GetExemptionStatus(id))?.Name;
-                }
-            }
-        }
-
-        private void Notify(Exception ex)
-        {
-            notificationService.Notify(new NotificationMessage { Severity = NotificationSeverity.Error, Summary = "Oops!", Detail = ex.Message, Duration = 5000 });
-        }
-
-        private void ShowNotes(ExemptionApplicant exemption)
-        {
-            viewNotesDialog.ExemptionId = exemption.ExemptionId;
-            viewNotesDialog.Show();
-        }
-
-        private void ShowHistory(ExemptionApplicant exemption)
-        {
-            viewExemptionHistoryDialog.ExemptionId = exemption.ExemptionId;
-            viewExemptionHistoryDialog.Show();
+            await LoadStatusNames(ExemptionsToReview.Concat(ApprovedExemptions).Concat(DeclinedExemptions).Concat(ScheduledExemptions).Concat(HeldExemptions));
         }
 
         private void ShowScheduleMeetingDialog()

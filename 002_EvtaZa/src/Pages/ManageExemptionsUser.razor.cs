@@ -15,21 +15,16 @@ namespace EvtaZa.Pages
 {
     /// <summary>The signed-in user's own applications, with their notes and history.</summary>
     [Route("/ManageExemptionsUser")]
-    public class ManageExemptionsUser : ComponentBase
+    public class ManageExemptionsUser : ExemptionListPage
     {
-        [Inject] private NavigationManager NavigationManager { get; set; }
-        [Inject] private NotificationService notificationService { get; set; }
         [Inject] private UserManager<IdentityUser> UserManager { get; set; }
         [Inject] private AuthenticationStateProvider AuthenticationStateProvider { get; set; }
-        [Inject] private ExemptionService exemptionService { get; set; }
-
-        private ViewNotesDialog viewNotesDialog = new ViewNotesDialog();
-        private ViewExemptionHistoryDialog viewExemptionHistoryDialog = new ViewExemptionHistoryDialog();
 
         private IdentityUser user = new IdentityUser();
         private ExemptionApplicant[] UserExemptions = new ExemptionApplicant[0];
-        private Dictionary<int, string> StatusNames = new Dictionary<int, string>();
         private Dictionary<int, int> UnreadNotes = new Dictionary<int, int>();
+
+        protected override string RowButtonStyle => "margin-left:5px";
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -73,28 +68,7 @@ namespace EvtaZa.Pages
             }));
             builder.CloseComponent();
 
-            builder.OpenComponent<ViewNotesDialog>(12);
-            builder.AddAttribute(13, "ReloadExemptionGrid", EventCallback.Factory.Create(this, LoadData));
-            builder.AddComponentReferenceCapture(14, value => viewNotesDialog = (ViewNotesDialog)value);
-            builder.CloseComponent();
-
-            builder.OpenComponent<ViewExemptionHistoryDialog>(15);
-            builder.AddComponentReferenceCapture(16, value => viewExemptionHistoryDialog = (ViewExemptionHistoryDialog)value);
-            builder.CloseComponent();
-        }
-
-        private static void AddColumn(RenderTreeBuilder builder, int sequence, string property, string title, string format = null)
-        {
-            builder.OpenRegion(sequence);
-            builder.OpenComponent<RadzenDataGridColumn<ExemptionApplicant>>(0);
-            builder.AddAttribute(1, "Property", property);
-            builder.AddAttribute(2, "Title", title);
-            if (format != null)
-            {
-                builder.AddAttribute(3, "FormatString", format);
-            }
-            builder.CloseComponent();
-            builder.CloseRegion();
+            RenderNotesAndHistoryDialogs(builder, 12);
         }
 
         private static void AddTemplateColumn(RenderTreeBuilder builder, int sequence, string title, string width, Action<ExemptionApplicant, RenderTreeBuilder> cell)
@@ -109,23 +83,6 @@ namespace EvtaZa.Pages
             builder.CloseRegion();
         }
 
-        private void AddRowButton(RenderTreeBuilder builder, int sequence, string text, string icon, Action onClick)
-        {
-            builder.OpenRegion(sequence);
-            builder.OpenComponent<RadzenButton>(0);
-            builder.AddAttribute(1, "Text", text);
-            builder.AddAttribute(2, "Icon", icon);
-            builder.AddAttribute(3, "Size", ButtonSize.Small);
-            builder.AddAttribute(4, "ButtonStyle", ButtonStyle.Secondary);
-            builder.AddAttribute(5, "Style", "margin-left:5px");
-            builder.AddAttribute(6, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, onClick));
-            builder.CloseComponent();
-            builder.CloseRegion();
-        }
-
-        private string StatusName(ExemptionApplicant exemption) =>
-            exemption.ExemptionStatusId.HasValue ? StatusNames.GetValueOrDefault(exemption.ExemptionStatusId.Value) : null;
-
         protected override async Task OnInitializedAsync()
         {
             try
@@ -136,20 +93,17 @@ namespace EvtaZa.Pages
             }
             catch (Exception ex)
             {
-                notificationService.Notify(new NotificationMessage { Severity = NotificationSeverity.Error, Summary = "Oops!", Detail = ex.Message, Duration = 5000 });
+                Notify(ex);
             }
         }
 
         /// <summary>Reloads the user's applications, their status names and unread note counts.</summary>
-        private async Task LoadData()
+        protected override async Task LoadData()
         {
             UserExemptions = await exemptionService.GetUserExemptions(user.Id);
+            await LoadStatusNames(UserExemptions);
             foreach (var exemption in UserExemptions)
             {
-                if (exemption.ExemptionStatusId.HasValue && !StatusNames.ContainsKey(exemption.ExemptionStatusId.Value))
-                {
-                    StatusNames[exemption.ExemptionStatusId.Value] = (await exemptionService.GetExemptionStatus(exemption.ExemptionStatusId.Value))?.Name;
-                }
                 UnreadNotes[exemption.ExemptionId] = (await exemptionService.GetUnReadExemptionNotes(exemption.ExemptionId)).Length;
             }
         }
@@ -157,18 +111,6 @@ namespace EvtaZa.Pages
         private void EditExemption(ExemptionApplicant exemption)
         {
             NavigationManager.NavigateTo($"ExemptionForm/{exemption.ExemptionId}/{exemption.ExemptionAffidavitID ?? 0}/0/0", false);
-        }
-
-        private void ShowNotes(ExemptionApplicant exemption)
-        {
-            viewNotesDialog.ExemptionId = exemption.ExemptionId;
-            viewNotesDialog.Show();
-        }
-
-        private void ShowHistory(ExemptionApplicant exemption)
-        {
-            viewExemptionHistoryDialog.ExemptionId = exemption.ExemptionId;
-            viewExemptionHistoryDialog.Show();
         }
 
         private async void DeleteExemption(ExemptionApplicant exemption)
@@ -181,7 +123,7 @@ namespace EvtaZa.Pages
             }
             catch (Exception ex)
             {
-                notificationService.Notify(new NotificationMessage { Severity = NotificationSeverity.Error, Summary = "Oops!", Detail = ex.Message, Duration = 5000 });
+                Notify(ex);
             }
         }
     }
