@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using Bunit;
 using EvtaZa.Data.GeneratedModels;
 using EvtaZa.Pages;
@@ -73,6 +74,48 @@ namespace App.Tests
         }
 
         [Fact]
+        public void AUsersUpdateKeepsTheApplicationsAffidavit()
+        {
+            var user = TestApp.CreateUser();
+            var applied = Submit(user, "Update " + Guid.NewGuid().ToString("N")[..8]);
+            using var context = TestApp.NewContextAs(user.UserName, "User");
+            var page = Open(context, applied, 0);
+            page.WaitForAssertion(() => Assert.Equal(applied.NameOfApplicant, page.Find("#nameOfApplicant").GetAttribute("value")));
+
+            page.Find("#contactPerson").Change("Sipho Dlamini");
+            page.Find("form#ExemptionForm").Submit();
+
+            WaitForNavigation(context, "ManageExemptionsUser");
+            var updated = Exemptions.GetExemption(applied.ExemptionId).Result;
+            Assert.Equal("Sipho Dlamini", updated.ContactPerson);
+            Assert.NotNull(applied.ExemptionAffidavitID);
+            Assert.Equal(applied.ExemptionAffidavitID, updated.ExemptionAffidavitID);
+        }
+
+        [Fact]
+        public void EachFileRowDownloadsItsOwnFileAndDeletingAMedicalAidFileOnlyDeletesIt()
+        {
+            var user = TestApp.CreateUser();
+            var draft = Submit(user, "Files " + Guid.NewGuid().ToString("N")[..8], draft: true);
+            using var context = TestApp.NewContextAs(user.UserName, "User");
+            var page = Open(context, draft, 0);
+            string Link(string file) => page.FindAll("tr").Single(r => r.TextContent.Contains(file)).QuerySelector("a").GetAttribute("href");
+            page.WaitForAssertion(() => Assert.NotNull(Link("brochure.txt")));
+
+            using var http = new HttpClient();
+            foreach (var file in new[] { "medical.txt", "brochure.txt" })
+                Assert.Equal("content of " + file, http.GetStringAsync(Link(file)).Result);
+
+            page.FindAll("tr").Single(r => r.TextContent.Contains("brochure.txt")).QuerySelector("button").Click();
+
+            page.WaitForAssertion(() => Assert.DoesNotContain("brochure.txt", page.Markup));
+            Assert.Contains("medical.txt", page.Markup);
+            Assert.Equal((int)Status.Draft, Exemptions.GetExemption(draft.ExemptionId).Result.ExemptionStatusId);
+            Assert.Equal("Draft", Exemptions.GetExemptionHistory(draft.ExemptionId).Result.Single().EH_Title);
+            Assert.EndsWith("/", context.Services.GetRequiredService<NavigationManager>().Uri);
+        }
+
+        [Fact]
         public void AnAdminReviewsAddsANoteAndApproves()
         {
             var applicant = Submit(TestApp.CreateUser(), "Review " + Guid.NewGuid().ToString("N")[..8]);
@@ -115,8 +158,8 @@ namespace App.Tests
             Assert.Contains(Outbox(), m => m.Contains(applicant.Email) && m.Contains("Exemption Application Declined"));
         }
 
-        /// <summary>Applies through the form as the user, with two levy numbers, the type, two attachments and a medical-aid file.</summary>
-        private static ExemptionApplicant Submit(IdentityUser user, string name)
+        /// <summary>Applies, or saves a draft, through the form as the user, with two levy numbers, the type, two attachments and two medical-aid files.</summary>
+        private static ExemptionApplicant Submit(IdentityUser user, string name, bool draft = false)
         {
             using var context = TestApp.NewContextAs(user.UserName, "User");
             var page = context.Render<ExemptionForm>();
@@ -129,9 +172,10 @@ namespace App.Tests
             page.Find("#employerAMemberOfMedicalAid").MouseUp();
             page.FindAll("li.rz-dropdown-item").Single(li => li.TextContent.Contains("General Exemption")).Click();
             Upload(page, "fileInput", "statements.txt", "proof.txt");
-            Upload(page, "medicalFileInput", "medical.txt");
+            Upload(page, "medicalFileInput", "medical.txt", "brochure.txt");
 
-            page.Find("form#ExemptionForm").Submit();
+            if (draft) page.FindAll("button").Single(b => b.TextContent == "Save Draft").Click();
+            else page.Find("form#ExemptionForm").Submit();
 
             WaitForNavigation(context, "ManageExemptionsUser");
             return OnlyApplicationOf(user);
@@ -154,12 +198,16 @@ namespace App.Tests
         /// <summary>Opens the application for review as the admin list does, and waits until the page has marked it as under review.</summary>
         private static IRenderedComponent<ExemptionForm> Review(BunitContext context, ExemptionApplicant applicant)
         {
-            var page = context.Render<ExemptionForm>(p => p.Add(f => f.ExemptionId, applicant.ExemptionId).Add(f => f.ExemptionAffidavitId, applicant.ExemptionAffidavitID ?? 0)
-                .Add(f => f.ReviewInProgress, 1).Add(f => f.ReadOnly, 1));
+            var page = Open(context, applicant, 1);
             TestApp.Eventually(() => Exemptions.GetExemptionHistory(applicant.ExemptionId).Result.First().EH_Title == "Review In Progress");
             Assert.Equal((int)Status.ReviewInProgress, Exemptions.GetExemption(applicant.ExemptionId).Result.ExemptionStatusId);
             return page;
         }
+
+        /// <summary>Opens the application as the lists' Edit (0) and Review (1) buttons do.</summary>
+        private static IRenderedComponent<ExemptionForm> Open(BunitContext context, ExemptionApplicant applicant, int review) =>
+            context.Render<ExemptionForm>(p => p.Add(f => f.ExemptionId, applicant.ExemptionId).Add(f => f.ExemptionAffidavitId, applicant.ExemptionAffidavitID ?? 0)
+                .Add(f => f.ReviewInProgress, review).Add(f => f.ReadOnly, review));
 
         /// <summary>The page moves on to the list only once everything is stored and sent.</summary>
         private static void WaitForNavigation(BunitContext context, string list)

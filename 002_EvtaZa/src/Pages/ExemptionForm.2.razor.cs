@@ -268,7 +268,7 @@ namespace EvtaZa.Pages
                 builder.AddMarkupContent(170, "<div class=\"row\" style=\"margin-top:10px\"><div class=\"col-md-12\"><div class=\"row\"><label>Please upload the following files:</label></div></div></div>");
                 builder.AddMarkupContent(171, "<div class=\"row\" style=\"margin-top:20px\"><div class=\"col-md-7\"><div class=\"row\" style=\"padding-left:15px\"><ol><li>Proof of Payment</li><li>Brochure</li></ol></div></div></div>");
                 RenderFileUpload(builder, 172, "medicalFileInput", UploadMedicalAidFiles, medicalaidfiles);
-                RenderFileGrid(builder, 173, MedicalAidFiles, name => GetMedicalAidFileDownloadUrl(name), name => DeleteMedicalAidFile(name));
+                RenderFileGrid(builder, 173, MedicalAidFiles, name => DeleteMedicalAidFile(name));
             }
 
             builder.CloseElement();
@@ -316,7 +316,7 @@ namespace EvtaZa.Pages
             {
                 builder.AddMarkupContent(11, "<div class=\"row\" style=\"margin-top:10px\"><div class=\"col-md-12\"><div class=\"row\"><label>Please upload your completed Affidavit:</label></div></div></div>");
                 RenderFileUpload(builder, 12, "fileaffidavitInput", UploadAffidavitFiles, affidavitfiles);
-                RenderFileGrid(builder, 13, AffidavitFiles, name => GetAffidavitFileDownloadUrl(name), name => DeleteAffidavitFile(name));
+                RenderFileGrid(builder, 13, AffidavitFiles, name => DeleteAffidavitFile(name));
                 return;
             }
 
@@ -553,7 +553,7 @@ namespace EvtaZa.Pages
             builder.CloseElement();
 
             RenderFileUpload(builder, 30, "fileInput", UploadAttachmentFiles, attachmentfiles);
-            RenderFileGrid(builder, 31, FileAttachmentFiles, name => GetFileAttachmentFileDownloadUrl(name), name => DeleteFileAttachmentFile(name));
+            RenderFileGrid(builder, 31, FileAttachmentFiles, name => DeleteFileAttachmentFile(name));
         }
 
         /// <summary>
@@ -843,7 +843,7 @@ namespace EvtaZa.Pages
         /// The grid lists files from Microsoft Graph DriveItem objects, five to a page, with
         /// sorting and filtering on the name and upload date columns.
         /// </summary>
-        private void RenderFileGrid(RenderTreeBuilder builder, int sequence, IEnumerable<Microsoft.Graph.DriveItem> files, Action<string> loadDownloadUrl, Action<string> deleteFile)
+        private void RenderFileGrid(RenderTreeBuilder builder, int sequence, IEnumerable<Microsoft.Graph.DriveItem> files, Action<string> deleteFile)
         {
             builder.OpenRegion(sequence);
             builder.OpenElement(0, "div");
@@ -871,25 +871,25 @@ namespace EvtaZa.Pages
                 columns.AddAttribute(19, "Sortable", false);
                 columns.AddAttribute(20, "Template", (RenderFragment<Microsoft.Graph.DriveItem>)(data => actions =>
                 {
-                    // The action column calls loadDownloadUrl for the row first and only then
-                    // reads the downloadUrl field for the link. The href shows whatever that call
-                    // leaves in the field, so these two steps must stay in this order.
-                    loadDownloadUrl(data.Name);
+                    // The link is the download URL that the folder listing gave for the row's file.
+                    object downloadUrl = null;
+                    data.AdditionalData?.TryGetValue("@microsoft.graph.downloadUrl", out downloadUrl);
                     actions.OpenElement(0, "a");
                     actions.AddAttribute(1, "class", "btn btn-primary btn-sm");
                     actions.AddAttribute(2, "style", "margin-left:10px");
-                    actions.AddAttribute(3, "href", downloadUrl);
+                    actions.AddAttribute(3, "href", downloadUrl?.ToString());
                     actions.OpenComponent<RadzenIcon>(4);
                     actions.AddAttribute(5, "Icon", "file_download");
                     actions.CloseComponent();
                     actions.CloseElement();
                     actions.OpenElement(6, "button");
-                    actions.AddAttribute(7, "class", "btn btn-primary btn-sm");
-                    actions.AddAttribute(8, "style", "margin-left:10px");
+                    actions.AddAttribute(7, "type", "button");
+                    actions.AddAttribute(8, "class", "btn btn-primary btn-sm");
+                    actions.AddAttribute(9, "style", "margin-left:10px");
                     // The delete callback gets the row's file name, not the DriveItem itself.
-                    actions.AddAttribute(9, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => deleteFile(data.Name)));
-                    actions.OpenComponent<RadzenIcon>(10);
-                    actions.AddAttribute(11, "Icon", "clear");
+                    actions.AddAttribute(10, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => deleteFile(data.Name)));
+                    actions.OpenComponent<RadzenIcon>(11);
+                    actions.AddAttribute(12, "Icon", "clear");
                     actions.CloseComponent();
                     actions.CloseElement();
                 }));

@@ -43,8 +43,9 @@ namespace EvtaZa.Pages
                     {
                         try
                         {
-                            // Every field is rebuilt from the form on update. DateOfCreation is
-                            // reset to the current time on each save.
+                            // Every field is rebuilt from the form on update, but the affidavit
+                            // link, kept from the stored row. DateOfCreation is reset to the
+                            // current time on each save.
                             await exemptionService.UpdateExemption(new ExemptionApplicant()
                             {
                                 ExemptionId = NewExemptionForm.ExemptionId,
@@ -65,6 +66,7 @@ namespace EvtaZa.Pages
                                 DateOfCreation = System.DateTime.Now,
                                 ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
                                 ExemptionStatusId = 2,
+                                ExemptionAffidavitID = (await exemptionService.GetExemption(NewExemptionForm.ExemptionId)).ExemptionAffidavitID,
                                 ExemptionTypeId = NewExemptionForm.ExemptionTypeId,
                                 IsDeleted = false,
                                 EmployerAMemberOfMedicalAid = employerAMemberOfMedicalAid,
@@ -170,6 +172,7 @@ namespace EvtaZa.Pages
                                 DateOfCreation = System.DateTime.Now,
                                 ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
                                 ExemptionStatusId = 1,
+                                ExemptionAffidavitID = (await exemptionService.GetExemption(NewExemptionForm.ExemptionId)).ExemptionAffidavitID,
                                 ExemptionTypeId = NewExemptionForm.ExemptionTypeId,
                                 IsDeleted = false,
                                 EmployerAMemberOfMedicalAid = employerAMemberOfMedicalAid,

@@ -840,7 +840,9 @@ namespace EvtaZa.Pages
             try
             {
                 await msTeamsService.DeleteFile(GraphService, CreateMedicalAidFileP(FileName));
-                ReloadFileAttachmentFileTable();
+                MedicalAidFiles = await msTeamsService.GetFolderFiles(GraphService, CreateMedicalAidFolderP(NewExemptionForm.ExemptionId));
+                MedicalAidFilesCount = MedicalAidFiles.Count();
+                StateHasChanged();
             }
             catch (Exception ex)
             {
@@ -855,48 +857,6 @@ namespace EvtaZa.Pages
 
         }
 
-        /// <summary>
-        /// A failed lookup leaves downloadUrl empty rather than showing an error. The markup sees
-        /// "" and not a stale link.
-        /// </summary>
-        private async void GetAffidavitFileDownloadUrl(string FileName)
-        {
-            try
-            {
-                downloadUrl = await msTeamsService.GetFileDownloadUrl(GraphService, CreateAffidavitFileP(FileName));
-            }
-            catch (Exception)
-            {
-                downloadUrl = "";
-            }
-
-        }
-
-        private async void GetFileAttachmentFileDownloadUrl(string FileName)
-        {
-            try
-            {
-                downloadUrl = await msTeamsService.GetFileDownloadUrl(GraphService, CreateFileAttachFileP(FileName));
-            }
-            catch (Exception)
-            {
-                downloadUrl = "";
-            }
-
-        }
-
-        private async void GetMedicalAidFileDownloadUrl(string FileName)
-        {
-            try
-            {
-                downloadUrl = await msTeamsService.GetFileDownloadUrl(GraphService, CreateMedicalAidFileP(FileName));
-            }
-            catch (Exception)
-            {
-                downloadUrl = "";
-            }
-
-        }
 
 
 

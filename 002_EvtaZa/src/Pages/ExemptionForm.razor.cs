@@ -52,7 +52,6 @@ namespace EvtaZa.Pages
         /// </summary>
         private DelegateAuthenticationProvider AuthProvider;
         private GraphServiceClient GraphService;
-        private string downloadUrl;
         private string ExemptionAttachmentsNeeded;
         private int AttachmentCount;
         private string EnteredLevyNumber;
