@@ -25,12 +25,8 @@ namespace App.Tests
             var start = DateTime.Today.AddDays(10).AddSeconds(approved.ExemptionId % 86400);
             using var context = TestApp.NewContext("Admin");
             var navigation = context.Services.GetRequiredService<NavigationManager>();
-            var view = context.Render<ViewApprovedExemptionsDialog>(p => p.Add(d => d.ExemptionId, approved.ExemptionId).Add(d => d.ReadOnly, 1));
-            view.WaitForAssertion(() => Assert.Equal(approved.NameOfApplicant, view.Find("#nameOfApplicant").GetAttribute("value")));
+            var view = OpenDialog(context, approved);
             Assert.Contains("L4471", view.Find(".mud-chipset").TextContent);
-
-            view.Find("button.btn-primary").Click();
-            view.WaitForAssertion(() => Assert.Equal(approved.Email + ";", view.Find("#ScheduleMeetingDialog textarea:not(#MeetingDescription)").GetAttribute("value")));
             view.Find("#NoteTitle").Change(subject);
             view.Find("#MeetingDescription").Change("Agenda of the exemption body");
             // The date picker reads what was typed through JavaScript.
@@ -54,6 +50,32 @@ namespace App.Tests
             Assert.Contains(approved.NameOfApplicant, admin.FindAll(".rz-tabview-panel")[3].TextContent);
             admin.FindAll(".rz-tabview-panel")[1].ClickButton("View Meetings");
             admin.WaitForAssertion(() => Assert.Contains(subject, admin.Find("#ViewMeetingsDialog").TextContent));
+        }
+
+        [Fact]
+        public async Task AMeetingWithNoTitleIsRefusedWithItsMessageAndNothingIsScheduled()
+        {
+            var approved = await TestExemptions.Create(TestApp.CreateUser().Id, 3);
+            using var context = TestApp.NewContext("Admin");
+            var view = OpenDialog(context, approved);
+
+            view.Find("#MeetingDescription").Change("Agenda of the exemption body");
+            view.Find("#ScheduleMeetingDialog form").Submit();
+
+            Assert.Contains("The Title field is required.", view.Find("#ScheduleMeetingDialog .validation-message").TextContent);
+            using var db = new EvtaZaContext();
+            Assert.Equal(3, db.ExemptionApplicant.Find(approved.ExemptionId).ExemptionStatusId);
+            Assert.DoesNotContain(db.ExemptionMeetings, m => m.ExemptionId == approved.ExemptionId);
+        }
+
+        /// <summary>Opens the approved application as its View button does, then its Schedule Meeting dialog.</summary>
+        private static IRenderedComponent<ViewApprovedExemptionsDialog> OpenDialog(BunitContext context, ExemptionApplicant approved)
+        {
+            var view = context.Render<ViewApprovedExemptionsDialog>(p => p.Add(d => d.ExemptionId, approved.ExemptionId).Add(d => d.ReadOnly, 1));
+            view.WaitForAssertion(() => Assert.Equal(approved.NameOfApplicant, view.Find("#nameOfApplicant").GetAttribute("value")));
+            view.Find("button.btn-primary").Click();
+            view.WaitForAssertion(() => Assert.Equal(approved.Email + ";", view.Find("#ScheduleMeetingDialog textarea:not(#MeetingDescription)").GetAttribute("value")));
+            return view;
         }
     }
 }

@@ -16,9 +16,7 @@ namespace App.Tests
         [Fact]
         public void UpdateStoresTheChangesAndReturnsToUserManagement()
         {
-            var email = $"commissioner-{Guid.NewGuid():N}@example.com";
-            TestApp.Get<DisputeAwardService>().CreateCommissioner(new AddNewCommissionerFormModel { Name = "Sipho Dlamini", ContactNo = "0821112222", EmailAddress = email });
-            var id = TestApp.Get<JallaNoContext>().Commissioner.Single(c => c.EmailAddress == email).CommissionerID;
+            var (id, email) = Create();
             using var context = TestApp.NewContext("Admin");
             var page = context.Render<ViewCommissioner>(p => p.Add(v => v.Id, id));
             Assert.Contains("Sipho Dlamini", page.Find("h2").TextContent);
@@ -30,6 +28,28 @@ namespace App.Tests
             TestApp.Eventually(() => context.Services.GetRequiredService<NavigationManager>().Uri.EndsWith("/UserManagement"));
             var stored = TestApp.Get<JallaNoContext>().Commissioner.Single(c => c.CommissionerID == id);
             Assert.Equal(("Sipho M. Dlamini", "0829998888", email), (stored.Name, stored.ContactNo, stored.EmailAddress));
+        }
+
+        [Fact]
+        public void AnEmptyNameIsRefusedWithItsMessageAndNothingIsStored()
+        {
+            var (id, _) = Create();
+            using var context = TestApp.NewContext("Admin");
+            var page = context.Render<ViewCommissioner>(p => p.Add(v => v.Id, id));
+
+            page.Find("#Name").Change("");
+            page.Find("form").Submit();
+
+            Assert.Contains("Please enter the commissioner's name", page.Find(".validation-message").TextContent);
+            Assert.EndsWith("/", context.Services.GetRequiredService<NavigationManager>().Uri);
+            Assert.Equal("Sipho Dlamini", TestApp.Get<JallaNoContext>().Commissioner.Single(c => c.CommissionerID == id).Name);
+        }
+
+        private static (int Id, string Email) Create()
+        {
+            var email = $"commissioner-{Guid.NewGuid():N}@example.com";
+            TestApp.Get<DisputeAwardService>().CreateCommissioner(new AddNewCommissionerFormModel { Name = "Sipho Dlamini", ContactNo = "0821112222", EmailAddress = email });
+            return (TestApp.Get<JallaNoContext>().Commissioner.Single(c => c.EmailAddress == email).CommissionerID, email);
         }
     }
 }

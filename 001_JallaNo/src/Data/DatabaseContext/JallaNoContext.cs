@@ -1,4 +1,3 @@
-using System;
 using Microsoft.EntityFrameworkCore;
 using JallaNo.Data.GeneratedModels;
 
@@ -6,12 +5,6 @@ namespace JallaNo.Data.DatabaseContext
 {
     public class JallaNoContext : DbContext
     {
-        // The code stores DateTime.Now (local time), which Npgsql accepts only in legacy mode.
-        static JallaNoContext()
-        {
-            AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
-        }
-
         public JallaNoContext(DbContextOptions<JallaNoContext> options) : base(options)
         {
         }

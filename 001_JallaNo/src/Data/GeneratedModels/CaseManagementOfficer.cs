@@ -1,9 +1,14 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace JallaNo.Data.GeneratedModels
 {
     public class CaseManagementOfficer
     {
         public int Id { get; set; }
+        [Required(ErrorMessage = "Please enter the officer's name")]
         public string CMO { get; set; }
+        [Required(ErrorMessage = "Please enter the e-mail address")]
+        [EmailAddress]
         public string CMOEmail { get; set; }
     }
 }

@@ -1,10 +1,15 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace JallaNo.Data.GeneratedModels
 {
     public class Commissioner
     {
         public int CommissionerID { get; set; }
+        [Required(ErrorMessage = "Please enter the commissioner's name")]
         public string Name { get; set; }
         public string ContactNo { get; set; }
+        [Required(ErrorMessage = "Please enter the e-mail address")]
+        [EmailAddress]
         public string EmailAddress { get; set; }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq.Expressions;
@@ -11,7 +10,6 @@ using Microsoft.AspNetCore.Components.Web;
 using JallaNo.Data.FormModels;
 using JallaNo.Data.GeneratedModels;
 using JallaNo.Data.Services;
-using Radzen;
 using Radzen.Blazor;
 
 namespace JallaNo.Pages.Dialogs
@@ -85,7 +83,7 @@ namespace JallaNo.Pages.Dialogs
         }
 
         /// <summary>Renders a labelled dropdown; the validation message is for the model field it fills.</summary>
-        private void BuildDropDown(RenderTreeBuilder builder, int sequence, string id, string label, IEnumerable data,
+        private void BuildDropDown(RenderTreeBuilder builder, int sequence, string id, string label, IEnumerable<object> data,
             string textProperty, string valueProperty, object value, Action<object> setValue,
             Expression<Func<object>> valueExpression, Expression<Func<string>> validationFor)
         {
@@ -95,7 +93,7 @@ namespace JallaNo.Pages.Dialogs
             builder.AddMarkupContent(2, $"<label for=\"{id}\">{label}</label>");
             builder.OpenComponent<RadzenDropDown<object>>(3);
             builder.AddAttribute(4, "AllowClear", true);
-            builder.AddAttribute(5, "FilterCaseSensitivity", FilterCaseSensitivity.CaseInsensitive);
+            builder.AddAttribute(5, "FilterCaseSensitivity", Radzen.FilterCaseSensitivity.CaseInsensitive);
             builder.AddAttribute(6, "AllowFiltering", true);
             builder.AddAttribute(7, "Class", "w-100");
             builder.AddAttribute(8, "Placeholder", "Select...");
