@@ -99,14 +99,13 @@ namespace App.Tests
             var draft = Submit(user, "Files " + Guid.NewGuid().ToString("N")[..8], draft: true);
             using var context = TestApp.NewContextAs(user.UserName, "User");
             var page = Open(context, draft, 0);
-            string Link(string file) => page.FindAll("tr").Single(r => r.TextContent.Contains(file)).QuerySelector("a").GetAttribute("href");
-            page.WaitForAssertion(() => Assert.NotNull(Link("brochure.txt")));
+            string Link(string file) => page.Row(file).QuerySelector("a").GetAttribute("href");
 
             using var http = new HttpClient();
             foreach (var file in new[] { "medical.txt", "brochure.txt" })
                 Assert.Equal("content of " + file, http.GetStringAsync(Link(file)).Result);
 
-            page.FindAll("tr").Single(r => r.TextContent.Contains("brochure.txt")).QuerySelector("button").Click();
+            page.Row("brochure.txt").QuerySelector("button").Click();
 
             page.WaitForAssertion(() => Assert.DoesNotContain("brochure.txt", page.Markup));
             Assert.Contains("medical.txt", page.Markup);
