@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
+using AngleSharp.Dom;
 using Bunit;
 using EvtaZa.Data.GeneratedModels;
 using EvtaZa.Pages;
@@ -10,6 +12,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.DependencyInjection;
+using Radzen;
 using Xunit;
 using Status = EvtaZa.Services.ExemptionService.ExemptStatuses;
 
@@ -38,6 +41,57 @@ namespace App.Tests
             Assert.Equal("content of medical.txt", File.ReadAllText(Path.Combine(folder, "Medical_Aid", "medical.txt")));
             Assert.True(Directory.Exists(Path.Combine(folder, "Outcomes")));
             Assert.Contains(Outbox(), m => m.Contains(user.Email) && m.Contains("Exemption Application Submitted") && m.Contains(name));
+        }
+
+        [Fact]
+        public void SubmitIsDisabledUntilTheTypesAttachmentsArePicked()
+        {
+            using var context = TestApp.NewContext("User");
+            var page = context.Render<ExemptionForm>();
+            IElement Submit() => page.FindAll("button").Single(b => b.TextContent == "Submit Application");
+
+            Upload(page, "fileInput", "statements.txt");
+            Assert.True(Submit().HasAttribute("disabled"));
+
+            Upload(page, "fileInput", "proof.txt");
+            Assert.False(Submit().HasAttribute("disabled"));
+        }
+
+        [Fact]
+        public void ANewApplicationWithADetailMissingIsNotCalledSubmitted()
+        {
+            var user = TestApp.CreateUser();
+            using var context = TestApp.NewContextAs(user.UserName, "User");
+            var page = context.Render<ExemptionForm>();
+            Fill(page, "Missing " + Guid.NewGuid().ToString("N")[..8], user.Email, "telephone");
+
+            page.Find("form#ExemptionForm").Submit();
+
+            WaitForNavigation(context, "ManageExemptionsUser");
+            Assert.Equal((int)Status.DetailsMissing, OnlyApplicationOf(user).ExemptionStatusId);
+            Assert.DoesNotContain(context.Services.GetRequiredService<NotificationService>().Messages, m => m.Summary.Contains("Submitted"));
+            Assert.DoesNotContain(Outbox(), m => m.Contains(user.Email) && m.Contains("Submitted"));
+        }
+
+        [Fact]
+        public void AFileOverTheSizeLimitIsRefusedAndLaterFilesKeepTheirNames()
+        {
+            var user = TestApp.CreateUser();
+            using var context = TestApp.NewContextAs(user.UserName, "User");
+            var page = context.Render<ExemptionForm>();
+            var name = "Big " + Guid.NewGuid().ToString("N")[..8];
+            Fill(page, name, user.Email);
+
+            page.FindComponents<InputFile>().Single(f => (string)f.Instance.AdditionalAttributes["id"] == "fileInput")
+                .UploadFiles(InputFileContent.CreateFromBinary(new byte[15 * 1024 * 1024 + 1], "scan.pdf"));
+            page.WaitForAssertion(() => Assert.Contains(context.Services.GetRequiredService<NotificationService>().Messages, m => m.Severity == NotificationSeverity.Error));
+            Upload(page, "fileInput", "statements.txt", "proof.txt");
+            page.Find("form#ExemptionForm").Submit();
+
+            WaitForNavigation(context, "ManageExemptionsUser");
+            var folder = Path.Combine(TestApp.StandInsData, "drive", "local-group", "ExemptionSystem", "ExemptionApplicantFiles", $"{name}-{OnlyApplicationOf(user).ExemptionId}", "File_Attachments");
+            Assert.Equal(new[] { "proof.txt", "statements.txt" }, Directory.GetFiles(folder).Select(Path.GetFileName).Order());
+            Assert.Equal("content of proof.txt", File.ReadAllText(Path.Combine(folder, "proof.txt")));
         }
 
         [Theory]
@@ -88,8 +142,40 @@ namespace App.Tests
             WaitForNavigation(context, "ManageExemptionsUser");
             var updated = Exemptions.GetExemption(applied.ExemptionId).Result;
             Assert.Equal("Sipho Dlamini", updated.ContactPerson);
+            Assert.Equal(applied.DateOfCreation, updated.DateOfCreation);
             Assert.NotNull(applied.ExemptionAffidavitID);
             Assert.Equal(applied.ExemptionAffidavitID, updated.ExemptionAffidavitID);
+        }
+
+        [Fact]
+        public async Task AnUpdateOfAnApplicationWithDetailsMissingReturnsToTheList()
+        {
+            var user = TestApp.CreateUser();
+            var applied = Exemptions.GetExemption((await TestExemptions.Create(user.Id, (int)Status.DetailsMissing)).ExemptionId).Result;
+            using var context = TestApp.NewContextAs(user.UserName, "User");
+            var page = Open(context, applied, 0);
+            page.WaitForAssertion(() => Assert.Equal(applied.NameOfApplicant, page.Find("#nameOfApplicant").GetAttribute("value")));
+
+            page.Find("#contactPerson").Change("Sipho Dlamini");
+            page.Find("form#ExemptionForm").Submit();
+
+            WaitForNavigation(context, "ManageExemptionsUser");
+            var updated = Exemptions.GetExemption(applied.ExemptionId).Result;
+            Assert.Equal("Sipho Dlamini", updated.ContactPerson);
+            Assert.Equal(applied.DateOfCreation, updated.DateOfCreation);
+        }
+
+        [Fact]
+        public async Task AnApplicationWithoutTheTypesAttachmentsOpensWithThemIncomplete()
+        {
+            var applied = await TestExemptions.Create(TestApp.CreateUser().Id, (int)Status.DetailsMissing);
+            using var context = TestApp.NewContext("User");
+            var page = Open(context, applied, 0);
+            page.WaitForAssertion(() => Assert.Equal(applied.NameOfApplicant, page.Find("#nameOfApplicant").GetAttribute("value")));
+
+            var header = page.FindAll("h4").Single(h => h.TextContent.Contains("File Attachments"));
+            Assert.Contains("close", header.TextContent);
+            Assert.DoesNotContain("done", header.TextContent);
         }
 
         [Fact]
@@ -138,6 +224,7 @@ namespace App.Tests
             // Review and approval rewrite the whole row; the link to the affidavit stays.
             Assert.NotNull(applicant.ExemptionAffidavitID);
             Assert.Equal(applicant.ExemptionAffidavitID, approved.ExemptionAffidavitID);
+            Assert.Equal(applicant.DateOfCreation, approved.DateOfCreation);
             Assert.Equal("Approved", Exemptions.GetExemptionHistory(applicant.ExemptionId).Result.First().EH_Title);
             Assert.Contains(Outbox(), m => m.Contains(applicant.Email) && m.Contains("Exemption Application Approved"));
         }
@@ -152,7 +239,9 @@ namespace App.Tests
             page.FindAll("button").Single(b => b.TextContent == "Decline Exemption").Click();
 
             WaitForNavigation(context, "ManageExemptionsAdmin");
-            Assert.Equal((int)Status.Declined, Exemptions.GetExemption(applicant.ExemptionId).Result.ExemptionStatusId);
+            var declined = Exemptions.GetExemption(applicant.ExemptionId).Result;
+            Assert.Equal((int)Status.Declined, declined.ExemptionStatusId);
+            Assert.Equal(applicant.DateOfCreation, declined.DateOfCreation);
             Assert.Equal("Declined", Exemptions.GetExemptionHistory(applicant.ExemptionId).Result.First().EH_Title);
             Assert.Contains(Outbox(), m => m.Contains(applicant.Email) && m.Contains("Exemption Application Declined"));
         }

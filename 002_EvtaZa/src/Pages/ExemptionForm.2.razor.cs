@@ -132,9 +132,9 @@ namespace EvtaZa.Pages
                 RenderSpinner(builder, 13);
                 return;
             }
-            // When the attachment total is below AttachmentCount, the button is shown greyed. It
-            // still carries type submit and targets the same form.
-            builder.AddMarkupContent(16, "<button type=\"submit\" form=\"ExemptionForm\" onclick=\"() => HandleApplicationValidSubmit(formContext)\" class=\"btn btn-info\" Style=\"margin-top:10px;background-color:grey\">Submit Application</button>");
+            // When the attachment total is below AttachmentCount, the button is shown greyed and
+            // disabled, so it cannot submit the form until enough files are picked.
+            builder.AddMarkupContent(16, "<button type=\"submit\" form=\"ExemptionForm\" onclick=\"() => HandleApplicationValidSubmit(formContext)\" disabled class=\"btn btn-info\" Style=\"margin-top:10px;background-color:grey\">Submit Application</button>");
         }
 
         private void ApplicationPanelContent(RenderTreeBuilder builder)

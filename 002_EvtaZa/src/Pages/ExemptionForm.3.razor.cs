@@ -53,7 +53,7 @@ namespace EvtaZa.Pages
                     AffidavitFiles = await msTeamsService.GetFolderFiles(GraphService, CreateAffidavitFolderP(NewExemptionForm.ExemptionId));
                     AffidavitFilesCount = AffidavitFiles.Count();
 
-                    if (AffidavitFilesCount == 1 || affidavitfiles.Count == 1)
+                    if (AffidavitFilesCount >= 1 || affidavitfiles.Count >= 1)
                     {
                         ExcemptionAffidavitCompleted = true;
                     }
@@ -63,11 +63,6 @@ namespace EvtaZa.Pages
 
                     MedicalAidFiles = await msTeamsService.GetFolderFiles(GraphService, CreateMedicalAidFolderP(NewExemptionForm.ExemptionId));
                     MedicalAidFilesCount = MedicalAidFiles.Count();
-
-                    if (FileAttachmentFilesCount + attachmentfiles.Count >= AttachmentCount)
-                    {
-                        FileAttachmentsCompleted = true;
-                    }
 
                     //If the user is in review mode, update the status to reviewinprogress
                     if (ReviewInProgress == 1)
@@ -89,7 +84,7 @@ namespace EvtaZa.Pages
                             DateOfCommencementOfBusiness = NewExemptionForm.DateOfCommencementOfBusiness,
                             DateOfRegistrationWithCouncil = NewExemptionForm.DateOfRegistrationWithCouncil,
                             BusinessAMemberOfARegisteredEmployers = businessAMemberOfARegisteredEmployers,
-                            DateOfCreation = DateTime.Now,
+                            DateOfCreation = NewExemptionForm.DateOfCreation,
                             ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
                             ExemptionStatusId = 6,
                             ExemptionAffidavitID = exemptionApplicant.ExemptionAffidavitID,
@@ -165,6 +160,12 @@ namespace EvtaZa.Pages
                     {
                         ExemptionAttCriteria.Add(att);
                     }
+                }
+
+                // The files are counted against the type's AttachmentCount only once it is set.
+                if (FileAttachmentFilesCount + attachmentfiles.Count >= AttachmentCount)
+                {
+                    FileAttachmentsCompleted = true;
                 }
             }
             catch (Exception ex)

@@ -44,8 +44,8 @@ namespace EvtaZa.Pages
                         try
                         {
                             // Every field is rebuilt from the form on update, but the affidavit
-                            // link, kept from the stored row. DateOfCreation is reset to the
-                            // current time on each save.
+                            // link, kept from the stored row. DateOfCreation keeps the stored
+                            // creation date that the form was loaded with.
                             await exemptionService.UpdateExemption(new ExemptionApplicant()
                             {
                                 ExemptionId = NewExemptionForm.ExemptionId,
@@ -63,7 +63,7 @@ namespace EvtaZa.Pages
                                 DateOfCommencementOfBusiness = NewExemptionForm.DateOfCommencementOfBusiness,
                                 DateOfRegistrationWithCouncil = NewExemptionForm.DateOfRegistrationWithCouncil,
                                 BusinessAMemberOfARegisteredEmployers = businessAMemberOfARegisteredEmployers,
-                                DateOfCreation = System.DateTime.Now,
+                                DateOfCreation = NewExemptionForm.DateOfCreation,
                                 ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
                                 ExemptionStatusId = 2,
                                 ExemptionAffidavitID = (await exemptionService.GetExemption(NewExemptionForm.ExemptionId)).ExemptionAffidavitID,
@@ -134,6 +134,16 @@ namespace EvtaZa.Pages
                             // own. Failures inside it are reported by its own try/catch, not by
                             // the catch below.
                             HandleAffidavitValidSubmit();
+
+                            await ShowNotification(new NotificationMessage()
+                            {
+                                Severity = NotificationSeverity.Success,
+                                Summary = "Updated Successfully",
+                                Detail = "Exemption Application Updated, details are still missing",
+                                Duration = 5000
+                            });
+                            isLoading = false;
+                            NavigationManager.NavigateTo("ManageExemptionsUser", false);
                         }
                         catch (Exception ex)
                         {
@@ -144,6 +154,7 @@ namespace EvtaZa.Pages
                                 Detail = ex.Message,
                                 Duration = 5000
                             });
+                            isLoading = false;
                         }
                     }
                     else
@@ -169,7 +180,7 @@ namespace EvtaZa.Pages
                                 DateOfCommencementOfBusiness = NewExemptionForm.DateOfCommencementOfBusiness,
                                 DateOfRegistrationWithCouncil = NewExemptionForm.DateOfRegistrationWithCouncil,
                                 BusinessAMemberOfARegisteredEmployers = businessAMemberOfARegisteredEmployers,
-                                DateOfCreation = System.DateTime.Now,
+                                DateOfCreation = NewExemptionForm.DateOfCreation,
                                 ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
                                 ExemptionStatusId = 1,
                                 ExemptionAffidavitID = (await exemptionService.GetExemption(NewExemptionForm.ExemptionId)).ExemptionAffidavitID,
@@ -252,6 +263,7 @@ namespace EvtaZa.Pages
                                 Detail = ex.Message,
                                 Duration = 5000
                             });
+                            isLoading = false;
                         }
                     }
                 }
@@ -267,7 +279,7 @@ namespace EvtaZa.Pages
                         {
                             // New applications take their type from SelectedValue. The update
                             // paths take it from NewExemptionForm.ExemptionTypeId.
-                            await exemptionService.CreateExemption(new ExemptionApplicant()
+                            int newExemptionId = await exemptionService.CreateExemption(new ExemptionApplicant()
                             {
                                 UserId = user.Id,
                                 NameOfApplicant = NewExemptionForm.NameOfApplicant,
@@ -291,11 +303,10 @@ namespace EvtaZa.Pages
                                 EmployerAMemberOfMedicalAid = employerAMemberOfMedicalAid,
                             });
 
-                            // The id of the row just created is taken as the most recent
-                            // exemption. This holds only if no other exemption is created between
-                            // CreateExemption and this call. The history entry, the upload folders
-                            // and the levy numbers all hang off this id.
-                            var LExemption = await exemptionService.GetLatestExemption();
+                            // The row just created is read back by the id CreateExemption returned.
+                            // The history entry, the upload folders and the levy numbers all hang
+                            // off this id.
+                            var LExemption = await exemptionService.GetExemption(newExemptionId);
 
                             await exemptionService.UpdateExemptionHistory(new ExemptionHistory()
                             {
@@ -369,13 +380,15 @@ namespace EvtaZa.Pages
                                 Detail = ex.Message,
                                 Duration = 5000
                             });
+                            isLoading = false;
+                            return;
                         }
                     }
                     else
                     {
                         try
                         {
-                            await exemptionService.CreateExemption(new ExemptionApplicant()
+                            int newExemptionId = await exemptionService.CreateExemption(new ExemptionApplicant()
                             {
                                 UserId = user.Id,
                                 NameOfApplicant = NewExemptionForm.NameOfApplicant,
@@ -399,10 +412,10 @@ namespace EvtaZa.Pages
                                 EmployerAMemberOfMedicalAid = employerAMemberOfMedicalAid,
                             });
 
-                            // The record just created is taken to be the latest exemption, as in
-                            // the complete branch. Its id is needed before any history entry or
-                            // upload can be keyed to it.
-                            ExemptionApplicant Exemption = await exemptionService.GetLatestExemption();
+                            // The record just created is read back by its id, as in the complete
+                            // branch. Its id is needed before any history entry or upload can be
+                            // keyed to it.
+                            ExemptionApplicant Exemption = await exemptionService.GetExemption(newExemptionId);
 
                             await exemptionService.UpdateExemptionHistory(new ExemptionHistory()
                             {
@@ -470,12 +483,14 @@ namespace EvtaZa.Pages
                                 Detail = ex.Message,
                                 Duration = 5000
                             });
+                            isLoading = false;
+                            return;
                         }
                     }
 
-                    // This block runs after either new-application branch, including after that
-                    // branch's catch has shown an error. It looks the exemption up again by the
-                    // ExemptionId assigned above.
+                    // This block runs after either new-application branch has stored the record
+                    // and its files; a branch whose catch has shown an error returns before it.
+                    // It looks the exemption up again by the ExemptionId assigned above.
                     try
                     {
                         var LExemption = await exemptionService.GetExemption(ExemptionId);
@@ -497,18 +512,20 @@ namespace EvtaZa.Pages
                         await msTeamsService.CreateUserFolder(GraphService, CreateMedicalAidFolderP(LExemption.ExemptionId));
 
                         // The confirmation goes to the e-mail address typed into the form, not to
-                        // the signed-in user's account address.
-                        await messageService.SendEmail(NewExemptionForm.Email, "Exemption Application Submitted", NewExemptionForm.NameOfApplicant, "Your exemption application has been submitted successfully.");
+                        // the signed-in user's account address. An incomplete application is
+                        // stored as details missing and is not called submitted.
+                        await messageService.SendEmail(NewExemptionForm.Email, ExcemptionApplicationCompleted ? "Exemption Application Submitted" : "Exemption Application Details Missing", NewExemptionForm.NameOfApplicant,
+                            ExcemptionApplicationCompleted ? "Your exemption application has been submitted successfully." : "Your exemption application has been saved, but some of its details are missing.");
 
                         await ShowNotification(new NotificationMessage()
                         {
                             Severity = NotificationSeverity.Success,
-                            Summary = "Submitted Successfully",
-                            Detail = "Exemption Application Submitted successfully",
+                            Summary = ExcemptionApplicationCompleted ? "Submitted Successfully" : "Saved, Details Missing",
+                            Detail = ExcemptionApplicationCompleted ? "Exemption Application Submitted successfully" : "Exemption Application Saved, details are missing",
                             Duration = 10000
                         });
                         // isLoading is cleared just before navigating away. If an exception
-                        // occurs, the catch below leaves it unchanged.
+                        // occurs, the catch below clears it.
                         isLoading = false;
                         NavigationManager.NavigateTo("ManageExemptionsUser", false); 
                     }
@@ -521,10 +538,11 @@ namespace EvtaZa.Pages
                             Detail = ex.Message,
                             Duration = 5000
                         });
+                        isLoading = false;
                     }
                 }
-                // This clears the validation display after a valid submit, whichever branch ran
-                // and whether or not it failed.
+                // This clears the validation display after a valid submit, whichever branch ran.
+                // A failed new-application branch has returned before it.
                 displayValidationErrorMessages = false;
                 ShowErrors = false;
             }
@@ -573,8 +591,8 @@ namespace EvtaZa.Pages
             {
                 try
                 {
-                    // All affidavit fields are taken from NewAffidavitForm, and DateOfCreation is
-                    // reset to now on each update.
+                    // All affidavit fields are taken from NewAffidavitForm, and DateOfCreation
+                    // keeps the date of the affidavit loaded with the page.
                     await exemptionService.UpdateExemptionAffidavit(
                      new ExemptionAffidavit()
                      {
@@ -613,7 +631,7 @@ namespace EvtaZa.Pages
                          POSOnAllInterestedParties = NewAffidavitForm.POSOnAllInterestedParties,
                          SubjectOfOtherExemptionApp = NewAffidavitForm.SubjectOfOtherExemptionApp,
                          OtherRelevantInformation = NewAffidavitForm.OtherRelevantInformation,
-                         DateOfCreation = System.DateTime.Now
+                         DateOfCreation = excemptionAffidavit.DateOfCreation
                      });
                 }
                 catch (Exception ex)
@@ -631,7 +649,7 @@ namespace EvtaZa.Pages
             {
                 try
                 {
-                    await exemptionService.CreateExemptionAffidavit(
+                    int newAffidavitId = await exemptionService.CreateExemptionAffidavit(
                     new ExemptionAffidavit()
                     {
                         NameOfApplicant = NewAffidavitForm.NameOfApplicant,
@@ -671,17 +689,17 @@ namespace EvtaZa.Pages
                         DateOfCreation = System.DateTime.Now
                     });
 
-                    // The affidavit just created is taken to be the last one stored. Its id is
-                    // what links it to the exemption below.
-                    var LastExcemptionAffidavit = await exemptionService.GetLastExemptionAffidavit();
+                    // The affidavit just created is read back by the id CreateExemptionAffidavit
+                    // returned. Its id is what links it to the exemption below.
+                    var LastExcemptionAffidavit = await exemptionService.GetExemptionAffidavit(newAffidavitId);
 
                     // The exemption linked here is the one identified by ExemptionId, which every
                     // caller has set to the saved application.
                     var lastExemption = await exemptionService.GetExemption(ExemptionId);
 
                     // This rewrites the exemption from the form so it can carry the new
-                    // ExemptionAffidavitID. The status is copied from the stored row, so the
-                    // status set by the caller is kept.
+                    // ExemptionAffidavitID. The status and the creation date are copied from the
+                    // stored row, so the status set by the caller is kept.
                     await exemptionService.UpdateExemption(new ExemptionApplicant()
                     {
                         ExemptionId = lastExemption.ExemptionId,
@@ -699,7 +717,7 @@ namespace EvtaZa.Pages
                         DateOfCommencementOfBusiness = NewExemptionForm.DateOfCommencementOfBusiness,
                         DateOfRegistrationWithCouncil = NewExemptionForm.DateOfRegistrationWithCouncil,
                         BusinessAMemberOfARegisteredEmployers = businessAMemberOfARegisteredEmployers,
-                        DateOfCreation = System.DateTime.Now,
+                        DateOfCreation = lastExemption.DateOfCreation,
                         ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
                         ExemptionStatusId = lastExemption.ExemptionStatusId,
                         ExemptionTypeId = NewExemptionForm.ExemptionTypeId,

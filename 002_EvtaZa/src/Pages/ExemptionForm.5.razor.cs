@@ -112,7 +112,7 @@ namespace EvtaZa.Pages
                     {
 
                         //Create New Exemption Record
-                        await exemptionService.CreateExemption(new ExemptionApplicant()
+                        int newExemptionId = await exemptionService.CreateExemption(new ExemptionApplicant()
                         {
 
                             UserId = user.Id,
@@ -140,11 +140,9 @@ namespace EvtaZa.Pages
 
                         //Get ExemptionId
                         ExemptionApplicant LExemption;
-                        // The new id is read back as the latest exemption, not returned by
-                        // CreateExemption. This call must come straight after the insert, and the
-                        // history row, folder paths and levy numbers all hang off the id it
-                        // yields.
-                        LExemption = await exemptionService.GetLatestExemption();
+                        // The new row is read back by the id CreateExemption returned. The
+                        // history row, folder paths and levy numbers all hang off this id.
+                        LExemption = await exemptionService.GetExemption(newExemptionId);
 
                         //Create Exemption History
                         await exemptionService.UpdateExemptionHistory(new ExemptionHistory()
@@ -247,6 +245,8 @@ namespace EvtaZa.Pages
                             Detail = ex.Message,
                             Duration = 5000
                         });
+                        isLoading = false;
+                        return;
                     }
                 }
                 else
@@ -259,7 +259,7 @@ namespace EvtaZa.Pages
                     {
 
                         //Create New Exemption Record
-                        await exemptionService.CreateExemption(new ExemptionApplicant()
+                        int newExemptionId = await exemptionService.CreateExemption(new ExemptionApplicant()
                         {
 
                             UserId = user.Id,
@@ -286,7 +286,7 @@ namespace EvtaZa.Pages
 
                         //Get ExemptionId
 
-                        ExemptionApplicant LExemption = await exemptionService.GetLatestExemption();
+                        ExemptionApplicant LExemption = await exemptionService.GetExemption(newExemptionId);
 
                         //Create Exemption History
                       
@@ -374,9 +374,12 @@ namespace EvtaZa.Pages
                             Detail = ex.Message,
                             Duration = 5000
                         });
+                        isLoading = false;
+                        return;
                     }
                 }
 
+                //Runs only once a branch above has stored the record and its files
                 //Save Created Seperate levy number
                 //Update Exemption History
                 //Update Exemption table details
@@ -417,7 +420,7 @@ namespace EvtaZa.Pages
                         Detail = "Exemption Application Saved successfully",
                         Duration = 10000
                     });
-                    // isLoading is reset only on the success path. After an error it stays set.
+                    // isLoading is reset here and in each catch, so an error does not leave it set.
                     isLoading = false;
 
                     // The user is only sent to the list once the levy numbers, folders and email
@@ -434,11 +437,12 @@ namespace EvtaZa.Pages
                         Detail = ex.Message,
                         Duration = 5000
                     });
+                    isLoading = false;
                 }
 
 
-                // These flags are cleared whether or not the saves above succeeded, because
-                // validation itself passed.
+                // These flags are cleared whether or not the last block above succeeded, because
+                // validation itself passed. A failed branch has returned before them.
                 displayValidationErrorMessages = false;
                 ShowErrors = false;
 
@@ -452,8 +456,8 @@ namespace EvtaZa.Pages
 
         /// <summary>
         /// Approval rewrites the whole record with status id 3 from the values on the form, so any
-        /// field edited on the page is saved too. DateOfCreation is reset to now as part of that
-        /// rewrite.
+        /// field edited on the page is saved too. DateOfCreation keeps the stored creation date
+        /// through that rewrite.
         /// </summary>
         private async void ApproveExemption()
         {
@@ -479,7 +483,7 @@ namespace EvtaZa.Pages
                     DateOfCommencementOfBusiness = NewExemptionForm.DateOfCommencementOfBusiness,
                     DateOfRegistrationWithCouncil = NewExemptionForm.DateOfRegistrationWithCouncil,
                     BusinessAMemberOfARegisteredEmployers = businessAMemberOfARegisteredEmployers,
-                    DateOfCreation = DateTime.Now,
+                    DateOfCreation = NewExemptionForm.DateOfCreation,
                     ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
                     ExemptionStatusId = 3,
                     ExemptionAffidavitID = exemptionApplicant.ExemptionAffidavitID,
@@ -534,7 +538,7 @@ namespace EvtaZa.Pages
 
         /// <summary>
         /// Declining mirrors approval but writes status id 4 and a "Declined" history row.
-        /// DateOfCreation is again replaced with now.
+        /// DateOfCreation again keeps the stored creation date.
         /// </summary>
         private async void DeclineExemption()
         {
@@ -558,7 +562,7 @@ namespace EvtaZa.Pages
                     DateOfCommencementOfBusiness = NewExemptionForm.DateOfCommencementOfBusiness,
                     DateOfRegistrationWithCouncil = NewExemptionForm.DateOfRegistrationWithCouncil,
                     BusinessAMemberOfARegisteredEmployers = businessAMemberOfARegisteredEmployers,
-                    DateOfCreation = DateTime.Now,
+                    DateOfCreation = NewExemptionForm.DateOfCreation,
                     ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
                     ExemptionStatusId = 4,
                     ExemptionAffidavitID = exemptionApplicant.ExemptionAffidavitID,
@@ -743,9 +747,9 @@ namespace EvtaZa.Pages
             {
                 AffidavitFiles = await msTeamsService.GetFolderFiles(GraphService, CreateAffidavitFolderP(NewExemptionForm.ExemptionId));
                 AffidavitFilesCount = AffidavitFiles.Count();
-                // One stored affidavit file, or one picked but not yet uploaded, marks the
+                // A stored affidavit file, or one picked but not yet uploaded, marks the
                 // affidavit part complete. The flag is only ever set here, never cleared.
-                if (AffidavitFilesCount == 1 || affidavitfiles.Count == 1)
+                if (AffidavitFilesCount >= 1 || affidavitfiles.Count >= 1)
                 {
                     ExcemptionAffidavitCompleted = true;
                 }
@@ -1022,25 +1026,44 @@ namespace EvtaZa.Pages
         /// </summary>
         private async void UploadAttachmentFiles(InputFileChangeEventArgs e)
         {
-            foreach (var inputfile in e.GetMultipleFiles(10))
+            try
             {
-                // The file entry is added before its bytes are read. If the read fails, this list
-                // is one longer than _addedAttachmentFiles and the upload indexes stop matching.
-                attachmentfiles.Add(inputfile);
-
-                var maxFileSize = 1024 * 1024 * 15;
-                var fileStream = inputfile.OpenReadStream(maxFileSize);
-
-                using (var memoryString = new MemoryStream())
+                foreach (var inputfile in e.GetMultipleFiles(10))
                 {
-                    // The whole file is buffered now because the browser stream cannot be read
-                    // again later, when the draft is saved.
-                    await fileStream.CopyToAsync(memoryString);
-                    _addedAttachmentFiles.Add(memoryString.ToArray());
+                    // The file entry is added before its bytes are read. If the read fails, the
+                    // catch below takes it off again, so the upload indexes keep matching.
+                    attachmentfiles.Add(inputfile);
+
+                    var maxFileSize = 1024 * 1024 * 15;
+                    using var fileStream = inputfile.OpenReadStream(maxFileSize);
+
+                    using (var memoryString = new MemoryStream())
+                    {
+                        // The whole file is buffered now because the browser stream cannot be read
+                        // again later, when the draft is saved.
+                        await fileStream.CopyToAsync(memoryString);
+                        _addedAttachmentFiles.Add(memoryString.ToArray());
+                    }
+
+
+
                 }
-
-
-
+            }
+            catch (Exception ex)
+            {
+                // A file that could not be read leaves no name behind, so attachmentfiles stays
+                // paired with _addedAttachmentFiles.
+                if (attachmentfiles.Count > _addedAttachmentFiles.Count)
+                {
+                    attachmentfiles.RemoveAt(attachmentfiles.Count - 1);
+                }
+                await ShowNotification(new NotificationMessage
+                {
+                    Severity = NotificationSeverity.Error,
+                    Summary = "Oops!",
+                    Detail = ex.Message,
+                    Duration = 5000
+                });
             }
         }
 
@@ -1049,21 +1072,40 @@ namespace EvtaZa.Pages
         /// </summary>
         private async void UploadAffidavitFiles(InputFileChangeEventArgs e)
         {
-            foreach (var inputfile in e.GetMultipleFiles(10))
+            try
             {
-                affidavitfiles.Add(inputfile);
-
-                var maxFileSize = 1024 * 1024 * 15;
-                var fileStream = inputfile.OpenReadStream(maxFileSize);
-
-                using (var memoryString = new MemoryStream())
+                foreach (var inputfile in e.GetMultipleFiles(10))
                 {
-                    await fileStream.CopyToAsync(memoryString);
-                    _addedAffidavitFiles.Add(memoryString.ToArray());
+                    affidavitfiles.Add(inputfile);
+
+                    var maxFileSize = 1024 * 1024 * 15;
+                    using var fileStream = inputfile.OpenReadStream(maxFileSize);
+
+                    using (var memoryString = new MemoryStream())
+                    {
+                        await fileStream.CopyToAsync(memoryString);
+                        _addedAffidavitFiles.Add(memoryString.ToArray());
+                    }
+
+
+
                 }
-
-
-
+            }
+            catch (Exception ex)
+            {
+                // A file that could not be read leaves no name behind, so affidavitfiles stays
+                // paired with _addedAffidavitFiles.
+                if (affidavitfiles.Count > _addedAffidavitFiles.Count)
+                {
+                    affidavitfiles.RemoveAt(affidavitfiles.Count - 1);
+                }
+                await ShowNotification(new NotificationMessage
+                {
+                    Severity = NotificationSeverity.Error,
+                    Summary = "Oops!",
+                    Detail = ex.Message,
+                    Duration = 5000
+                });
             }
         }
 
@@ -1072,21 +1114,40 @@ namespace EvtaZa.Pages
         /// </summary>
         private async void UploadMedicalAidFiles(InputFileChangeEventArgs e)
         {
-            foreach (var inputfile in e.GetMultipleFiles(10))
+            try
             {
-                medicalaidfiles.Add(inputfile);
-
-                var maxFileSize = 1024 * 1024 * 15;
-                var fileStream = inputfile.OpenReadStream(maxFileSize);
-
-                using (var memoryString = new MemoryStream())
+                foreach (var inputfile in e.GetMultipleFiles(10))
                 {
-                    await fileStream.CopyToAsync(memoryString);
-                    _addedMedicalAidFiles.Add(memoryString.ToArray());
+                    medicalaidfiles.Add(inputfile);
+
+                    var maxFileSize = 1024 * 1024 * 15;
+                    using var fileStream = inputfile.OpenReadStream(maxFileSize);
+
+                    using (var memoryString = new MemoryStream())
+                    {
+                        await fileStream.CopyToAsync(memoryString);
+                        _addedMedicalAidFiles.Add(memoryString.ToArray());
+                    }
+
+
+
                 }
-
-
-
+            }
+            catch (Exception ex)
+            {
+                // A file that could not be read leaves no name behind, so medicalaidfiles stays
+                // paired with _addedMedicalAidFiles.
+                if (medicalaidfiles.Count > _addedMedicalAidFiles.Count)
+                {
+                    medicalaidfiles.RemoveAt(medicalaidfiles.Count - 1);
+                }
+                await ShowNotification(new NotificationMessage
+                {
+                    Severity = NotificationSeverity.Error,
+                    Summary = "Oops!",
+                    Detail = ex.Message,
+                    Duration = 5000
+                });
             }
         }
 

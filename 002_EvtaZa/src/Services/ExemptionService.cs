@@ -99,7 +99,7 @@ namespace EvtaZa.Services
 
 
         #region Create_Update_Delete
-        public Task<bool> CreateExemption(ExemptionApplicant exemptionApplicant)
+        public Task<int> CreateExemption(ExemptionApplicant exemptionApplicant)
         {
             using (var _context = new EvtaZaContext())
             {
@@ -108,9 +108,9 @@ namespace EvtaZa.Services
                 _context.ExemptionApplicant.Add(exemptionApplicant);
                 _context.SaveChanges();
             }
-            // SaveChanges either succeeds or throws, so a completed call always yields true, never
-            // false.
-            return Task.FromResult(true);
+            // SaveChanges either succeeds or throws, so a completed call always yields the id of
+            // the row it stored.
+            return Task.FromResult(exemptionApplicant.ExemptionId);
         }
 
         public Task<bool> UpdateExemption(ExemptionApplicant exemptionApplicant)
@@ -295,7 +295,7 @@ namespace EvtaZa.Services
 
         #region ExemptionAffidavitCrud
 
-        public Task<bool> CreateExemptionAffidavit(ExemptionAffidavit exemptionAffidavit)
+        public Task<int> CreateExemptionAffidavit(ExemptionAffidavit exemptionAffidavit)
         {
             using (var _context = new EvtaZaContext())
             {
@@ -303,7 +303,7 @@ namespace EvtaZa.Services
                 _context.ExemptionAffidavit.Add(exemptionAffidavit);
                 _context.SaveChanges();
             }
-            return Task.FromResult(true);
+            return Task.FromResult(exemptionAffidavit.ExemptionAffidavitID);
         }
 
         public Task<bool> UpdateExemptionAffidavit(ExemptionAffidavit exemptionAffidavit)
