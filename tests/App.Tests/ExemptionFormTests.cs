@@ -166,12 +166,17 @@ namespace App.Tests
         }
 
         [Fact]
-        public async Task AnApplicationWithoutTheTypesAttachmentsOpensWithThemIncomplete()
+        public void AnApplicationWithoutTheTypesAttachmentsOpensWithThemIncomplete()
         {
-            var applied = await TestExemptions.Create(TestApp.CreateUser().Id, (int)Status.DetailsMissing);
-            using var context = TestApp.NewContext("User");
+            var user = TestApp.CreateUser();
+            using var context = TestApp.NewContextAs(user.UserName, "User");
+            var draft = context.Render<ExemptionForm>();
+            Fill(draft, "No files " + Guid.NewGuid().ToString("N")[..8], user.Email);
+            draft.FindAll("button").Single(b => b.TextContent == "Save Draft").Click();
+            WaitForNavigation(context, "ManageExemptionsUser");
+            var applied = OnlyApplicationOf(user);
             var page = Open(context, applied, 0);
-            page.WaitForAssertion(() => Assert.Equal(applied.NameOfApplicant, page.Find("#nameOfApplicant").GetAttribute("value")));
+            page.WaitForAssertion(() => Assert.Contains("Audited financial statements", page.Markup));
 
             var header = page.FindAll("h4").Single(h => h.TextContent.Contains("File Attachments"));
             Assert.Contains("close", header.TextContent);
@@ -288,7 +293,9 @@ namespace App.Tests
         {
             var page = Open(context, applicant, 1);
             TestApp.Eventually(() => Exemptions.GetExemptionHistory(applicant.ExemptionId).Result.First().EH_Title == "Review In Progress");
-            Assert.Equal((int)Status.ReviewInProgress, Exemptions.GetExemption(applicant.ExemptionId).Result.ExemptionStatusId);
+            var reviewed = Exemptions.GetExemption(applicant.ExemptionId).Result;
+            Assert.Equal((int)Status.ReviewInProgress, reviewed.ExemptionStatusId);
+            Assert.Equal(applicant.DateOfCreation, reviewed.DateOfCreation);
             return page;
         }
 
