@@ -1048,6 +1048,9 @@ namespace EvtaZa.Pages
 
 
                 }
+                // The page renders again once every picked file is read, so the Submit button
+                // counts them all.
+                StateHasChanged();
             }
             catch (Exception ex)
             {
