@@ -105,5 +105,29 @@ namespace App.Tests
             Assert.NotNull(dialog.GraphService);
             Assert.Equal(new[] { (0, "annexure.pdf"), (1, "award.pdf") }, dialog.docList.Select(d => (d.Id, d.Name)));
         }
+
+        [Fact]
+        public async Task DeletingAnAwardFlagsThatAwardAndAddsNoRow()
+        {
+            var award = CreateAward("DEL-" + Guid.NewGuid().ToString("N")[..8]);
+
+            Assert.True(await TestApp.Get<DisputeAwardService>().DeleteDisputeAward(award.DispAId, new AddNewDisputeAwardFormModel { DispACmscaseNum = award.DispACmscaseNum, DispAApplicantName = "Applicant", DispACmoemail = "cmo@example.com" }));
+
+            var stored = TestApp.Get<JallaNoContext>().DisputeAward.Where(a => a.DispACmscaseNum == award.DispACmscaseNum).Select(a => new { a.DispAId, a.DispAIsDeleted }).ToList();
+            Assert.Equal(new[] { new { award.DispAId, DispAIsDeleted = (bool?)true } }, stored);
+        }
+
+        [Fact]
+        public async Task ACompletedAwardThatWasArchivedStaysArchivedAtTheNextPoll()
+        {
+            var award = await SignedAward("ARCH-" + Guid.NewGuid().ToString("N")[..8], "Completed");
+            var awards = TestApp.Get<DisputeAwardService>();
+            await awards.GetAllSentSigniflowItems();
+            await awards.UpdateDisputeAwardStatus(award.DispAId, (int)DisputeAwardService.DisputeAwardStatus.Archived);
+
+            await awards.GetAllSentSigniflowItems();
+
+            Assert.Contains(await awards.GetAllArchivedDisputeAwards(), a => a.DispAId == award.DispAId);
+        }
     }
 }

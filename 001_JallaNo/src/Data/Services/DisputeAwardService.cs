@@ -104,10 +104,11 @@ namespace JallaNo.Data.Services
 
         public async Task<List<DisputeAward>> GetAllSentSigniflowItems()
         {
-            // Only awards that have been sent for signing, meaning they have both a stored status
-            // and a document id, are polled. Null and empty string are both excluded.
+            // Only awards that have been sent for signing and not yet signed, meaning they have
+            // both a stored status other than "Completed" and a document id, are polled. Null and
+            // empty string are both excluded.
             _disputeAwards = _context.DisputeAward.Where(x => x.SignFlowStatus != null
-               && x.SignFlowStatus != "" && x.DocFieldId != "" && x.DocFieldId != null).ToList();
+               && x.SignFlowStatus != "" && x.SignFlowStatus != "Completed" && x.DocFieldId != "" && x.DocFieldId != null).ToList();
 
             using (var client = new HttpClient())
             {
@@ -126,6 +127,8 @@ namespace JallaNo.Data.Services
                         };
                     var content = new FormUrlEncodedContent(values);
                     var response = await client.PostAsync("GetSignFlowDocStatus", content);
+                    // An error reply leaves the award's stored status as it was.
+                    if (!response.IsSuccessStatusCode) continue;
 
                     // The response body is used as plain text. It is not parsed as JSON.
                     var resultContent = await response.Content.ReadAsStringAsync();
@@ -423,14 +426,14 @@ namespace JallaNo.Data.Services
 
 
         /// <summary>
-        /// Saves a soft-delete flag instead of removing the row, and resets the status to
-        /// NotAssigned.
+        /// Saves a soft-delete flag on the award with this id instead of removing the row, and
+        /// resets the status to NotAssigned. Its other fields keep their stored values.
         /// </summary>
         public Task<bool> DeleteDisputeAward(int DisputeAwardID, AddNewDisputeAwardFormModel addNewDisputeAwardFormModel)
         {
             try
             {
-                _context.DisputeAward.Update(new DisputeAward()
+                _context.Entry(_context.DisputeAward.Find(DisputeAwardID)).CurrentValues.SetValues(new
                 {
                     DispACmscaseNum = addNewDisputeAwardFormModel.DispACmscaseNum,
                     DispAApplicantName = addNewDisputeAwardFormModel.DispAApplicantName,
@@ -554,13 +557,13 @@ namespace JallaNo.Data.Services
 
         }
 
-        public Task<bool> UpdatePeruser(AddNewPeruserFormModel addNewPeruserFormModel)
+        public Task<bool> UpdatePeruser(int PeruserID, AddNewPeruserFormModel addNewPeruserFormModel)
         {
 
 
             try
             {
-                _context.Peruser.Update(new Peruser()
+                _context.Entry(_context.Peruser.Find(PeruserID)).CurrentValues.SetValues(new
                 {
                     PeruserFirstname = addNewPeruserFormModel.PeruserFirstname,
                     PeruserSurname = addNewPeruserFormModel.PeruserSurname,
@@ -695,13 +698,14 @@ namespace JallaNo.Data.Services
 
 
         /// <summary>
-        /// Saves the soft-delete flag. The Peruser overload below removes the row instead.
+        /// Saves the soft-delete flag on the peruser with this id. The Peruser overload below
+        /// removes the row instead.
         /// </summary>
-        public Task<bool> DeletePeruser(AddNewPeruserFormModel addNewPeruserFormModel)
+        public Task<bool> DeletePeruser(int PeruserID, AddNewPeruserFormModel addNewPeruserFormModel)
         {
             try
             {
-                _context.Peruser.Update(new Peruser()
+                _context.Entry(_context.Peruser.Find(PeruserID)).CurrentValues.SetValues(new
                 {
                     PeruserFirstname = addNewPeruserFormModel.PeruserFirstname,
                     PeruserSurname = addNewPeruserFormModel.PeruserSurname,
