@@ -11,7 +11,10 @@ using JallaNo.Data.GeneratedModels;
 using JallaNo.Data.Services;
 using JallaNo.Pages;
 using JallaNo.Pages.Dialogs;
+using JallaNo.Services;
 using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using Radzen.Blazor;
 using Xunit;
 
@@ -128,6 +131,60 @@ namespace App.Tests
             await awards.GetAllSentSigniflowItems();
 
             Assert.Contains(await awards.GetAllArchivedDisputeAwards(), a => a.DispAId == award.DispAId);
+        }
+
+        /// <summary>The Send for Signing dialog of a new award whose case folder holds the given files, as the page opens it.</summary>
+        private static async Task<(DisputeAward, IRenderedComponent<SelectDocumentForSigning>)> SigningDialog(BunitContext context, params string[] files)
+        {
+            var award = CreateAward("SIGN-" + Guid.NewGuid().ToString("N")[..8]);
+            var folder = Directory.CreateDirectory(Path.Combine(TestApp.StandInsData, "drive", "local-group", "Dispute Awards System", award.DispACmscaseNum));
+            foreach (var file in files) File.WriteAllText(Path.Combine(folder.FullName, file), file);
+            var teams = context.Services.GetRequiredService<MSTeamsService>();
+            var graph = await teams.GetGraphService(await teams.GetAuthProvider(await teams.GetToken()));
+            return (award, context.Render<SelectDocumentForSigning>(p => p
+                .Add(d => d.ShowDialog, true).Add(d => d.disputeAward, award).Add(d => d.GraphService, graph)
+                .Add(d => d.docList, files.Select((file, i) => new SelectDocumentForSigningFormModel { Id = i, Name = file }).ToList())));
+        }
+
+        private static DisputeAward Stored(DisputeAward award) => TestApp.Get<JallaNoContext>().DisputeAward.Single(a => a.DispAId == award.DispAId);
+
+        [Fact]
+        public async Task ADocumentTheSigningServiceRefusesMarksTheAwardAsASigningError()
+        {
+            using var context = TestApp.NewContext("Admin");
+            context.Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddConfiguration(TestApp.Get<IConfiguration>())
+                .AddInMemoryCollection(new Dictionary<string, string> { ["BaseSigniflowEndPoint"] = TestApp.StandInsUrl + "/no-signing/" }).Build());
+            var (award, dialog) = await SigningDialog(context, "award.pdf");
+
+            dialog.Find("button.btn-primary").Click();
+
+            TestApp.Eventually(() => Stored(award).DispAStatusId != (short)DisputeAwardService.DisputeAwardStatus.NotAssigned);
+            Assert.Equal(((short?)DisputeAwardService.DisputeAwardStatus.SigniFlowError, null), (Stored(award).DispAStatusId, Stored(award).DocFieldId));
+        }
+
+        [Fact]
+        public async Task SendingADocumentLeavesOtherFilesInTheTemporaryUploadsFolder()
+        {
+            var other = Path.Combine("data", "TemporaryUploads", Guid.NewGuid().ToString("N") + ".pdf");
+            File.WriteAllText(other, "another user's document");
+            using var context = TestApp.NewContext("Admin");
+            var (award, dialog) = await SigningDialog(context, "award.pdf");
+
+            dialog.Find("button.btn-primary").Click();
+
+            TestApp.Eventually(() => Stored(award).DispAStatusId == (short)DisputeAwardService.DisputeAwardStatus.InProcess);
+            Assert.True(File.Exists(other));
+        }
+
+        [Fact]
+        public async Task SendingFromAnEmptyCaseFolderReportsTheErrorToTheRenderer()
+        {
+            using var context = TestApp.NewContext("Admin");
+            var (_, dialog) = await SigningDialog(context);
+
+            dialog.Find("button.btn-primary").Click();
+
+            Assert.IsType<IndexOutOfRangeException>(await context.Renderer.UnhandledException.WaitAsync(TimeSpan.FromSeconds(20)));
         }
     }
 }

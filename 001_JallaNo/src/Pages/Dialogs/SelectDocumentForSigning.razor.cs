@@ -14,6 +14,7 @@ using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Net.Http;
+using System.Threading.Tasks;
 using System.Web;
 
 namespace JallaNo.Pages.Dialogs
@@ -153,10 +154,10 @@ namespace JallaNo.Pages.Dialogs
         }
 
         /// <summary>
-        /// Declared async void so it can be used as a click handler. Any exception here is never
-        /// seen by the caller.
+        /// The click handler. Its task is awaited by the click's callback, so an exception here
+        /// reaches the renderer.
         /// </summary>
-        private async void SendForSigniture(DisputeAward disputeAward)
+        private async Task SendForSigniture(DisputeAward disputeAward)
         {
             // The folder path is the fixed team drive root plus the case number. If the listing
             // fails or the folder is empty, GetFiles returns an empty array and the indexing below
@@ -169,19 +170,20 @@ namespace JallaNo.Pages.Dialogs
            .Content
            .Request()
            .GetAsync();
-            Stream stream = await_stream;
+            using Stream stream = await_stream;
             // The dialog closes once the content is fetched, before the local save and the upload.
             // Later failures happen with the dialog already hidden.
             Close();
 
-            MemoryStream memoryStream = new MemoryStream();
+            using MemoryStream memoryStream = new MemoryStream();
 
             // Takes the full path of "UploadFiles" and removes that segment to get the working
             // directory.
             string projectPath = Path.GetFullPath(@"UploadFiles").Replace(Path.DirectorySeparatorChar + "UploadFiles", "");
-            // The local file keeps the drive item's name. FileMode.Create overwrites an earlier
-            // file with the same name.
-            string path = Path.Combine(projectPath, Configuration.GetSection("TemporaryUploadsFolder").Value, driveItems[Convert.ToInt32(DocumentId)].Name);
+            // The local file keeps the drive item's name, in a folder of its own for this send, so
+            // sends at the same time neither overwrite nor delete each other's file.
+            string path = Path.Combine(projectPath, Configuration.GetSection("TemporaryUploadsFolder").Value, Guid.NewGuid().ToString("N"), driveItems[Convert.ToInt32(DocumentId)].Name);
+            System.IO.Directory.CreateDirectory(Path.GetDirectoryName(path));
             // The whole download is buffered in memory before it is written to disk.
             await stream.CopyToAsync(memoryStream);
             using (var fileStream = new FileStream(path, FileMode.Create, FileAccess.Write))
@@ -197,6 +199,7 @@ namespace JallaNo.Pages.Dialogs
             };
 
 
+            bool sent;
             using (var client = new HttpClient())
             {
                 // Base address comes from configuration. "SendSignFlowDocument" is resolved
@@ -212,25 +215,24 @@ namespace JallaNo.Pages.Dialogs
                     };               
                 var content = new FormUrlEncodedContent(values);
                 var response = await client.PostAsync("SendSignFlowDocument", content);
+                sent = response.IsSuccessStatusCode;
 
-                    // The response body is read and passed on whether or not the status code shows
-                    // success.
+                    // The response body is read; only on success is it the document's reference.
                     var result = await response.Content.ReadAsStringAsync();
                     System.Console.WriteLine(result);
                 //UpdateSignFlowStatus
-                await _disputeAwardService.UpdateSignFlowStatus(disputeAward,result, "Pending");
+                if (sent) await _disputeAwardService.UpdateSignFlowStatus(disputeAward,result, "Pending");
             }
 
-                //UpdateDisputeAwardStatus
-                await _disputeAwardService.UpdateDisputeAwardStatus(disputeAward.DispAId, 4);
+                //UpdateDisputeAwardStatus: InProcess, or SigniFlowError when the document was refused
+                await _disputeAwardService.UpdateDisputeAwardStatus(disputeAward.DispAId, sent ? 4 : 3);
 
-                    //Empty the temporary uploads folder
-                    DirectoryInfo directory = new System.IO.DirectoryInfo(Configuration.GetSection("TemporaryUploadsFolder").Value);
+                    //Empty this send's folder in the temporary uploads folder
+                    DirectoryInfo directory = new System.IO.DirectoryInfo(Path.GetDirectoryName(path));
 
-                // Deletes every file in the configured folder, not just the one saved here. This
-                // path is taken as given, while the save above builds it from the working
-                // directory.
+                // Deletes the file saved here, then its folder.
                 foreach (FileInfo file in directory.GetFiles()) file.Delete();
+                directory.Delete();
 
                 await RefreshData.InvokeAsync(true);
 
