@@ -174,6 +174,7 @@ namespace App.Tests
 
             TestApp.Eventually(() => Stored(award).DispAStatusId == (short)DisputeAwardService.DisputeAwardStatus.InProcess);
             Assert.True(File.Exists(other));
+            File.Delete(other);
         }
 
         [Fact]

@@ -215,7 +215,7 @@ namespace JallaNo.Pages
             builder.CloseRegion();
         }
 
-        private void AddActionColumn<TItem>(RenderTreeBuilder builder, int sequence, string title, Action<TItem> view, Action<TItem> delete)
+        private void AddActionColumn<TItem>(RenderTreeBuilder builder, int sequence, string title, Action<TItem> view, Func<TItem, Task> delete)
         {
             // The action column is not sortable because it has no Property to sort on.
             builder.OpenRegion(sequence);
@@ -226,14 +226,14 @@ namespace JallaNo.Pages
             // that row's item rather than to a shared variable.
             builder.AddAttribute(3, "Template", (RenderFragment<TItem>)(item => itemBuilder =>
             {
-                AddIconButton(itemBuilder, 0, "visibility", () => view(item));
+                AddIconButton(itemBuilder, 0, "visibility", () => { view(item); return Task.CompletedTask; });
                 AddIconButton(itemBuilder, 1, "delete", () => delete(item));
             }));
             builder.CloseComponent();
             builder.CloseRegion();
         }
 
-        private void AddIconButton(RenderTreeBuilder builder, int sequence, string icon, Action onClick)
+        private void AddIconButton(RenderTreeBuilder builder, int sequence, string icon, Func<Task> onClick)
         {
             builder.OpenRegion(sequence);
             builder.OpenComponent<RadzenButton>(0);
@@ -286,26 +286,26 @@ namespace JallaNo.Pages
             StateHasChanged();
         }
 
-        private void DeletePeruser(Peruser peruser)
+        private async Task DeletePeruser(Peruser peruser)
         {
 
-            _disputeAwardService.DeletePeruser(peruser);
+            await _disputeAwardService.DeletePeruser(peruser);
             StateHasChanged();
-            LoadData();
+            await LoadData();
         }
 
-        private void DeleteCommissioner(Commissioner commissioner)
+        private async Task DeleteCommissioner(Commissioner commissioner)
         {
-            _disputeAwardService.DeleteCommissioner(commissioner);
+            await _disputeAwardService.DeleteCommissioner(commissioner);
             StateHasChanged();
-            LoadData();
+            await LoadData();
         }
 
-        private void DeleteCaseManagementOfficer(CaseManagementOfficer caseManagementOfficer)
+        private async Task DeleteCaseManagementOfficer(CaseManagementOfficer caseManagementOfficer)
         {
-            _disputeAwardService.DeleteCaseManagementOfficer(caseManagementOfficer);
+            await _disputeAwardService.DeleteCaseManagementOfficer(caseManagementOfficer);
             StateHasChanged();
-            LoadData();
+            await LoadData();
         }
 
         private void ViewEditPeruser(Peruser peruser)

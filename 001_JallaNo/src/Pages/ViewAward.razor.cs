@@ -195,7 +195,7 @@ namespace JallaNo.Pages
         }
 
         private void RenderDropDown(RenderTreeBuilder builder, int sequence, string id, string label, IEnumerable data,
-            string textProperty, string valueProperty, Action<object> change, object value, Action<object> setValue,
+            string textProperty, string valueProperty, Func<object, Task> change, object value, Action<object> setValue,
             Expression<Func<object>> valueExpression)
         {
             // This uses the same region scheme as RenderTextField, so the inner numbers 0..15 only
@@ -271,7 +271,7 @@ namespace JallaNo.Pages
                     // Passing file.Size as the read limit lets files larger than the default
                     // per-stream maximum be read. Without it, OpenReadStream throws once the
                     // default limit is exceeded.
-                    var stream = file.OpenReadStream(file.Size);
+                    using var stream = file.OpenReadStream(file.Size);
 
                     // The case folder is created on every iteration, before each file, so the
                     // upload path always has its parent folder.
@@ -318,7 +318,7 @@ namespace JallaNo.Pages
             StateHasChanged();
         }
 
-        private async void OnChange(object value) {
+        private async Task OnChange(object value) {
             // When the dropdown is cleared, value is null and Convert.ToInt32 turns it into 0, so
             // the lookup runs with ID 0. Each returned row overwrites both the email and the name,
             // and the last one wins.
@@ -332,7 +332,7 @@ namespace JallaNo.Pages
             
         }
 
-        private async void CaseManagementOfficerOnChange(object value)
+        private async Task CaseManagementOfficerOnChange(object value)
         {
             // Only the case officer's email is copied into the case. A null value from clearing
             // becomes ID 0, as with the commissioner.
