@@ -13,6 +13,7 @@ using JallaNo.Data.DatabaseContext;
 using JallaNo.Data.FormModels;
 using JallaNo.Data.Services;
 using JallaNo.Pages.Dialogs;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Graph;
 using Xunit;
@@ -138,6 +139,16 @@ namespace App.Tests
             TestApp.Eventually(() => (sent = TestApp.Get<JallaNoContext>().DisputeAward.Single(a => a.DispAId == award.DispAId)).DispAStatusId == 4);
             Assert.Equal("Pending", sent.SignFlowStatus);
             return sent;
+        }
+
+        [Fact]
+        public async Task AnErrorReplyFromTheTokenEndpointRaisesAnError()
+        {
+            // The StandIns server's drive paths answer a request without a token with a JSON error reply.
+            var configuration = new ConfigurationBuilder().AddConfiguration(TestApp.Get<IConfiguration>())
+                .AddInMemoryCollection(new Dictionary<string, string> { ["MSGraphSettings:Instance"] = TestApp.StandInsUrl + "/v1.0/groups/local-group/drive" }).Build();
+
+            await Assert.ThrowsAsync<KeyNotFoundException>(() => new JallaNo.Services.MSTeamsService(configuration).GetToken());
         }
     }
 }

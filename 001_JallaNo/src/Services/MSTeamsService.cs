@@ -41,20 +41,17 @@ namespace JallaNo.Services
             var tenantID = Configuration.GetSection("MSGraphSettings").GetSection("TenantID").Value;
 
 
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             string requestParameters = $"client_id={Uri.EscapeDataString(clientId)}&scope={ Uri.EscapeDataString(scope)}&client_secret={Uri.EscapeDataString(clientSecret)}&grant_type=client_credentials&resource={Uri.EscapeDataString(resource)}";
             string url = $"{Configuration.GetSection("MSGraphSettings").GetSection("Instance").Value}/{Uri.EscapeDataString(tenantID)}/oauth2/token";
             HttpContent content = new StringContent(requestParameters, Encoding.UTF8, "application/x-www-form-urlencoded");
-            // Blocks on .Result inside an async method. A new HttpClient is created on every call.
-            var response = client.PostAsync(url, content).Result.Content.ReadAsStringAsync().Result;
+            // A new HttpClient is created on every call and disposed at its end.
+            var response = await (await client.PostAsync(url, content)).Content.ReadAsStringAsync();
 
-            // Pulls the token out by string search instead of JSON parsing. The offset 15 is the
-            // length of the literal access_token":". If the key is missing, IndexOf gives -1 and
-            // the substring starts at 14.
-            string RawAccessToken = response.Substring(response.IndexOf("access_token\":\"") + 15);
-            // Drops the last two characters. This assumes access_token is the final field in the
-            // response, followed only by a quote and a closing brace.
-            string AccessToken = RawAccessToken.Substring(0, RawAccessToken.Length - 2);
+            // Reads access_token from the JSON reply, wherever it stands. An error reply has none,
+            // so this throws instead of returning part of the reply as a token.
+            using JsonDocument reply = JsonDocument.Parse(response);
+            string AccessToken = reply.RootElement.GetProperty("access_token").GetString();
 
             return await Task.FromResult(AccessToken);
         }

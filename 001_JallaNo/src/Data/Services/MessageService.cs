@@ -20,7 +20,7 @@ namespace JallaNo.Data.Services
 
         public async Task<bool> SendEmail(string toAddress, string mailSubject, string applicantName, string mailBodyContent)
         {
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             // The template path is built from the process working directory, so it resolves when
             // the app runs from its content root; a missing file throws before any request is sent.
             var body = File.ReadAllText(Path.Combine(Directory.GetCurrentDirectory(), "HtmlTemplates", "EmailNotificationTemplate", "EmailNotificationTemplate.Html"));
@@ -38,7 +38,7 @@ namespace JallaNo.Data.Services
             string JSONString =JsonConvert.SerializeObject(info);
             var url = Configuration.GetSection("EmailAPISettings").GetSection("PostURL").Value;
             HttpContent content = new StringContent(JSONString, Encoding.UTF8, "application/json");            
-            var response2 = await httpClient.PostAsync(url, content);
+            using var response2 = await httpClient.PostAsync(url, content);
 
             // Only a 2xx status counts as sent; network failures and timeouts surface as
             // exceptions from PostAsync rather than false.
@@ -51,7 +51,7 @@ namespace JallaNo.Data.Services
 
         public async Task<bool> SendEmailWithAttachment(string toAddress, string mailSubject, string applicantName, string mailBodyContent,string base64,string filename)
         {
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             var body = File.ReadAllText(Path.Combine(Directory.GetCurrentDirectory(), "HtmlTemplates", "EmailNotificationTemplate", "EmailNotificationTemplate.Html"));
             body = body.Replace("##ApplicantName##", applicantName);
             body = body.Replace("##EmailContent##", mailBodyContent);
@@ -69,7 +69,7 @@ namespace JallaNo.Data.Services
             // and PostAsync throws.
             var url = Configuration.GetSection("EmailAPISettings").GetSection("PostWithAttachmentURL").Value;
             HttpContent content = new StringContent(JSONString, Encoding.UTF8, "application/json");
-            var response2 = await httpClient.PostAsync(url, content);
+            using var response2 = await httpClient.PostAsync(url, content);
 
             if (response2.IsSuccessStatusCode)
             {
