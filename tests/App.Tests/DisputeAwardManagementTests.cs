@@ -13,6 +13,7 @@ using JallaNo.Pages;
 using JallaNo.Pages.Dialogs;
 using JallaNo.Services;
 using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Radzen.Blazor;
@@ -183,7 +184,7 @@ namespace App.Tests
             using var context = TestApp.NewContext("Admin");
             var (_, dialog) = await SigningDialog(context);
 
-            dialog.Find("button.btn-primary").Click();
+            await dialog.Find("button.btn-primary").ClickAsync(new MouseEventArgs());
 
             Assert.IsType<IndexOutOfRangeException>(await context.Renderer.UnhandledException.WaitAsync(TimeSpan.FromSeconds(20)));
         }
