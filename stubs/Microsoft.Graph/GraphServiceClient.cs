@@ -178,7 +178,11 @@ namespace Microsoft.Graph
         public async Task<CollectionPage<T>> GetAsync()
         {
             var page = new CollectionPage<T>();
-            page.AddRange((await Client.SendAsync<ValueList>(HttpMethod.Get, Path)).Value ?? new List<T>());
+            var list = await Client.SendAsync<ValueList>(HttpMethod.Get, Path);
+            page.AddRange(list.Value ?? new List<T>());
+            // Graph's next link is absolute; the request addresses it under the same BaseUrl.
+            if (list.NextLink != null)
+                page.NextPageRequest = new CollectionRequest<T>(Client, list.NextLink.Substring(Client.BaseUrl.TrimEnd('/').Length));
             return page;
         }
 
@@ -187,11 +191,14 @@ namespace Microsoft.Graph
         private class ValueList
         {
             public List<T> Value { get; set; }
+            [JsonPropertyName("@odata.nextLink")]
+            public string NextLink { get; set; }
         }
     }
 
-    /// <summary>One page of a collection; only the first page is ever read.</summary>
+    /// <summary>One page of a collection; NextPageRequest is null on the last page.</summary>
     public class CollectionPage<T> : List<T>
     {
+        public CollectionRequest<T> NextPageRequest { get; set; }
     }
 }

@@ -21,9 +21,12 @@ if (builder.Configuration["urls"] == null)
     builder.WebHost.UseUrls("http://127.0.0.1:5100");
 var app = builder.Build();
 
-// ---- sign-in token: access_token is the last field, nothing after the closing brace
-app.MapPost("/{tenant}/oauth2/token", () =>
+// ---- sign-in token: access_token is the last field, nothing after the closing brace; a client
+// secret other than appsettings.json's gets an error answer, as from the real endpoint
+app.MapPost("/{tenant}/oauth2/token", async (HttpRequest request) =>
 {
+    if ((await request.ReadFormAsync())["client_secret"] != "local-secret")
+        return Results.Json(new JsonObject { ["error"] = "invalid_client", ["error_description"] = "AADSTS7000215: Invalid client secret provided." }, statusCode: 401);
     var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(32)).ToLowerInvariant();
     lock (tokensLock) File.AppendAllText(tokensFile, token + "\n");
     return Results.Text($"{{\"token_type\":\"Bearer\",\"expires_in\":3599,\"access_token\":\"{token}\"}}", "application/json");
@@ -115,11 +118,16 @@ graph.MapPost("/me/events", async (HttpContext ctx) =>
     await File.WriteAllTextAsync(Path.Combine(eventsDir, id + ".json"), ev.ToJsonString());
     return Results.Json(ev, statusCode: 201);
 });
-graph.MapGet("/me/events", () =>
+// Like Graph, ten events a page, with a next link to the rest.
+graph.MapGet("/me/events", (HttpContext ctx) =>
 {
     var events = Directory.GetFiles(eventsDir, "*.json").Select(f => JsonNode.Parse(File.ReadAllText(f))!)
-        .OrderBy(e => (string?)e["createdDateTime"], StringComparer.Ordinal);
-    return Results.Json(new JsonObject { ["value"] = new JsonArray(events.ToArray()) });
+        .OrderBy(e => (string?)e["createdDateTime"], StringComparer.Ordinal).ToList();
+    int.TryParse(ctx.Request.Query["$skip"], out var from);
+    var page = new JsonObject { ["value"] = new JsonArray(events.Skip(from).Take(10).ToArray()) };
+    if (events.Count > from + 10)
+        page["@odata.nextLink"] = $"{ctx.Request.Scheme}://{ctx.Request.Host}/v1.0/me/events?$skip={from + 10}";
+    return Results.Json(page);
 });
 
 // ---- browser links (no token, like Graph's pre-authenticated download URLs)

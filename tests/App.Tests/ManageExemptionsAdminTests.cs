@@ -1,9 +1,12 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Bunit;
+using EvtaZa.Data.GeneratedModels;
 using EvtaZa.Pages;
+using EvtaZa.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
+using Radzen;
 using Xunit;
 
 namespace App.Tests
@@ -60,6 +63,34 @@ namespace App.Tests
             var attendees = page.WaitForElement("#ScheduleMeetingDialog textarea:not(#MeetingDescription)").GetAttribute("value");
             Assert.Contains(first.Email + ";", attendees);
             Assert.Contains(second.Email + ";", attendees);
+        }
+
+        [Fact]
+        public async Task TheReopenedMeetingDialogInvitesOnlyTheApplicantsApprovedNow()
+        {
+            using var context = TestApp.NewContext("Admin");
+            var dialog = context.Render<ScheduleMeetingDialog>(p => p.Add(d => d.ApprovedExemptions, new[] { new ExemptionApplicant { Email = "first@example.com" } }));
+            await dialog.InvokeAsync(dialog.Instance.Show);
+
+            dialog.Render(p => p.Add(d => d.ApprovedExemptions, new[] { new ExemptionApplicant { Email = "second@example.com" } }));
+            await dialog.InvokeAsync(dialog.Instance.Show);
+
+            Assert.Equal("second@example.com;", dialog.Find("textarea:not(#MeetingDescription)").GetAttribute("value"));
+        }
+
+        [Fact]
+        public async Task MeetingsThatCannotBeFetchedAreShownAsAMessage()
+        {
+            using var context = TestApp.NewContext("Admin");
+            var teams = TestApp.Get<MSTeamsService>();
+            // A token that the calendar does not take, as one that has expired.
+            var graph = await teams.GetGraphService(await teams.GetAuthProvider("expired-token"));
+            var dialog = context.Render<ViewMeetingsDialog>(p => p.Add(d => d.graphService, graph));
+
+            await dialog.InvokeAsync(dialog.Instance.Show);
+
+            dialog.WaitForAssertion(() => Assert.Contains(context.Services.GetRequiredService<NotificationService>().Messages, m => m.Detail.Contains("401")));
+            Assert.Contains("View Meetings", dialog.Markup);
         }
     }
 }

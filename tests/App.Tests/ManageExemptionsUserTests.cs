@@ -90,6 +90,37 @@ namespace App.Tests
         }
 
         [Fact]
+        public void TheHistoryDialogShownByItsParameterRendersAnEmptyTimelineBeforeAnyFetch()
+        {
+            using var context = TestApp.NewContext("User");
+
+            var dialog = context.Render<ViewExemptionHistoryDialog>(p => p.Add(d => d.ShowDialog, true));
+
+            Assert.Empty(dialog.FindAll(".mud-timeline-item"));
+        }
+
+        [Fact]
+        public async Task NotesThatCannotBeLoadedAreShownAsAMessage()
+        {
+            using var context = TestApp.NewContext("User");
+            var dialog = context.Render<ViewNotesDialog>(p => p.Add(d => d.ExemptionId, 1));
+            var connection = Environment.GetEnvironmentVariable("ConnectionStrings__EvtaZaContext");
+            // The database is out of reach while the dialog opens.
+            Environment.SetEnvironmentVariable("ConnectionStrings__EvtaZaContext", connection.Replace("Port=5432", "Port=1"));
+            try
+            {
+                await dialog.InvokeAsync(dialog.Instance.Show);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ConnectionStrings__EvtaZaContext", connection);
+            }
+
+            Assert.Single(context.Services.GetRequiredService<Radzen.NotificationService>().Messages);
+            Assert.Contains("View Notes", dialog.Markup);
+        }
+
+        [Fact]
         public async Task EditAndNewOpenTheFormAndDeleteRemovesTheApplication()
         {
             var user = TestApp.CreateUser();

@@ -42,5 +42,17 @@ namespace App.Tests
             page.Row(other.NameOfApplicant).ClickButton("Outcome Files");
             page.WaitForAssertion(() => Assert.DoesNotContain(".txt", page.Find(".modal").TextContent));
         }
+
+        [Fact]
+        public void PickingMoreThanTenFilesIsRefusedWithAMessage()
+        {
+            using var context = TestApp.NewContext("Admin");
+            var upload = context.Render<FileUpload>();
+
+            upload.FindComponent<InputFile>().UploadFiles(Enumerable.Range(1, 11).Select(i => InputFileContent.CreateFromText("scan", $"page{i}.txt")).ToArray());
+
+            Assert.Contains("10", context.Services.GetRequiredService<NotificationService>().Messages.Single().Detail);
+            Assert.Equal("No file(s) selected", upload.Find("label").TextContent);
+        }
     }
 }

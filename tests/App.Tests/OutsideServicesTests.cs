@@ -13,6 +13,7 @@ using JallaNo.Data.DatabaseContext;
 using JallaNo.Data.FormModels;
 using JallaNo.Data.Services;
 using JallaNo.Pages.Dialogs;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Graph;
 using Xunit;
@@ -63,6 +64,32 @@ namespace App.Tests
             Assert.Equal(42, stored.ExemptionId);
             Assert.Equal("board@example.com", stored.ExemptionMeetingAttendeesEmail);
             Assert.False(string.IsNullOrEmpty(stored.TeamsMeetingLink));
+        }
+
+        [Fact]
+        public async Task AWrongSecretGivesTheTokenEndpointsErrorAndNoToken()
+        {
+            var settings = new ConfigurationBuilder().AddConfiguration(TestApp.Get<IConfiguration>())
+                .AddInMemoryCollection(new Dictionary<string, string> { ["MSGraphSettings:clientSecret"] = "not-the-secret" }).Build();
+
+            var error = await Assert.ThrowsAsync<InvalidOperationException>(() => new EvtaZa.Services.MSTeamsService(settings).GetToken());
+            Assert.Contains("Invalid client secret", error.Message);
+        }
+
+        [Fact]
+        public async Task UpcomingMeetingsOfEveryPageAreListedButNotOneThatStartedAnHourAgo()
+        {
+            var (teams, graph) = await SignIn();
+            var tag = Guid.NewGuid().ToString("N");
+            for (var i = 0; i < 11; i++)
+                await teams.ScheduleTeamsMeeting(graph, $"Upcoming {tag} {i}", "<p>Agenda</p>", DateTime.Now.AddDays(2), DateTime.Now.AddDays(2).AddHours(1), 42, new List<Attendee>());
+            // Meetings are made in South African time; this one began an hour ago.
+            var started = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow.AddHours(-1), "South Africa Standard Time");
+            await teams.ScheduleTeamsMeeting(graph, "Started " + tag, "<p>Agenda</p>", started, started.AddHours(2), 42, new List<Attendee>());
+
+            var listed = (await teams.GetMeetings(graph)).Select(e => e.Subject).ToList();
+            Assert.Equal(11, listed.Count(s => s.StartsWith("Upcoming " + tag)));
+            Assert.DoesNotContain("Started " + tag, listed);
         }
 
         [Fact]

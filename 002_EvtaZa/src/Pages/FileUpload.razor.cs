@@ -32,13 +32,20 @@ namespace EvtaZa.Pages
         [Inject]
         private Services.MSTeamsService msTeamsService { get; set; }
 
-        private void OnInputFileChange(InputFileChangeEventArgs e)
+        private async Task OnInputFileChange(InputFileChangeEventArgs e)
         {
-            // GetMultipleFiles throws if more than 10 files are picked, and the earlier selection
-            // stays in place.
-            selectedFiles = e.GetMultipleFiles(10);
-            Message = string.Format("{0} file(s) selected", selectedFiles.Count);
-            this.StateHasChanged();
+            try
+            {
+                // GetMultipleFiles throws if more than 10 files are picked; that is shown as a
+                // notification, and the earlier selection stays in place.
+                selectedFiles = e.GetMultipleFiles(10);
+                Message = string.Format("{0} file(s) selected", selectedFiles.Count);
+                this.StateHasChanged();
+            }
+            catch (Exception ex)
+            {
+                await ShowNotification(new NotificationMessage { Severity = NotificationSeverity.Error, Summary = "Oops!", Detail = ex.Message, Duration = 5000 });
+            }
         }
 
         /// <summary>
@@ -55,7 +62,7 @@ namespace EvtaZa.Pages
                 {
                     // Passing file.Size as the limit lets the whole file through instead of the
                     // default 512,000-byte cap.
-                    var uploadStream = file.OpenReadStream(file.Size);
+                    using var uploadStream = file.OpenReadStream(file.Size);
                     string path = FolderPath + "/" + GetUploadFileName(file.Name);
                     await this.msTeamsService.UploadFile(this.GraphService, uploadStream, path);
                     uploadStream.Close();
@@ -91,9 +98,9 @@ namespace EvtaZa.Pages
         {
             notificationService.Notify(message);
 
-            // Events are keyed by timestamp, so two notifications at the same DateTime.Now would
-            // throw on Add.
-            events.Add(DateTime.Now, $"{message.Severity} notification");
+            // Events are keyed by timestamp, so two notifications at the same DateTime.Now share
+            // one entry.
+            events[DateTime.Now] = $"{message.Severity} notification";
 
             await InvokeAsync(() =>
             {

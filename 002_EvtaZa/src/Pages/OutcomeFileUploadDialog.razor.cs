@@ -274,13 +274,13 @@ namespace EvtaZa.Pages
         private Dictionary<DateTime, string> events = new Dictionary<DateTime, string>();
         /// <summary>
         /// Also records a timestamped entry in events. Two notifications with the same DateTime.Now
-        /// key make Add throw.
+        /// key share one entry.
         /// </summary>
         private async Task ShowNotification(Radzen.NotificationMessage message)
         {
             notificationService.Notify(message);
 
-            events.Add(DateTime.Now, $"{message.Severity} notification");
+            events[DateTime.Now] = $"{message.Severity} notification";
 
             // Re-renders through InvokeAsync because this can run after an await in an async void
             // handler.

@@ -288,7 +288,7 @@ namespace EvtaZa.Pages
                 var PDFPath = await pdfService.GenerateMeetingAgendaPDF(Exemptions, sceduleMeetingFormModel.StartDate);
                 // Opened after generation completes, so the file exists. FileMode.Open throws if
                 // it does not.
-                FileStream PDFStream = new FileStream(PDFPath, FileMode.Open);
+                using FileStream PDFStream = new FileStream(PDFPath, FileMode.Open);
                 // The target path is the folder, which ends with a slash, plus the bare file name.
                 // For example, "/ExemptionSystem/MeetingAgendaFiles/" + "agenda.pdf" gives
                 // "/ExemptionSystem/MeetingAgendaFiles/agenda.pdf".
@@ -337,9 +337,8 @@ namespace EvtaZa.Pages
         {
             notificationService.Notify(message);
 
-            // Dictionary.Add throws on a duplicate key. Two notifications stamped with the same
-            // DateTime.Now would collide.
-            events.Add(DateTime.Now, $"{message.Severity} notification");
+            // Two notifications stamped with the same DateTime.Now share one entry, the later one.
+            events[DateTime.Now] = $"{message.Severity} notification";
 
             // Re-rendering goes through InvokeAsync because this can run on a continuation after
             // an await in an async void handler.

@@ -248,12 +248,13 @@ namespace EvtaZa.Pages
         public void Show()
         {
             
-            // This replaces only the form model. defaultAttendeesEmail keeps its earlier entries
-            // across calls, and Distinct below keeps the joined string free of repeats.
+            // The attendee text is built afresh from the approved applicants of this call, and
+            // Distinct below keeps the joined string free of repeats.
             ResetDialog();
             ShowDialog = true;
             if (ApprovedExemptions != null)
             {
+                defaultAttendeesEmail.Clear();
                 foreach (ExemptionApplicant ex in ApprovedExemptions)
                 {
                     defaultAttendeesEmail.Add(ex.Email + ";");
@@ -387,7 +388,7 @@ namespace EvtaZa.Pages
                 // Exemptions holds only the matched applicants. It is empty when no entered
                 // address matches an approved applicant.
                 string PDFPath = await pdfService.GenerateMeetingAgendaPDF(Exemptions, scheduleMeetingFormModel.StartDate);
-                var PDFStream = new FileStream(PDFPath, FileMode.Open);
+                using var PDFStream = new FileStream(PDFPath, FileMode.Open);
                 await msTeamsService.UploadFile(GraphService, PDFStream, CreateMeetingAgendaFolderP()+Path.GetFileName(PDFPath));
                 // The stream must be closed before the delete below, or the delete fails on the
                 // open file handle.
@@ -457,8 +458,9 @@ namespace EvtaZa.Pages
         {
             notificationService.Notify(message);
 
-            // Records each notification with its timestamp. The dictionary is keyed by time.
-            events.Add(DateTime.Now, $"{message.Severity} notification");
+            // Records each notification with its timestamp. The dictionary is keyed by time, and
+            // a second notification in the same tick replaces the first's entry.
+            events[DateTime.Now] = $"{message.Severity} notification";
             // InvokeAsync marshals the re-render onto the component's dispatcher, since this runs
             // after awaits in async void handlers.
             await InvokeAsync(() =>

@@ -380,9 +380,9 @@ namespace EvtaZa.Pages
         {
             notificationService.Notify(message);
 
-            // The dictionary is keyed by the time of each call. Dictionary.Add throws
-            // ArgumentException if two notifications share the same DateTime.Now value.
-            events.Add(DateTime.Now, $"{message.Severity} notification");
+            // The dictionary is keyed by the time of each call. Two notifications that share the
+            // same DateTime.Now value share one entry.
+            events[DateTime.Now] = $"{message.Severity} notification";
 
             // InvokeAsync runs StateHasChanged on the renderer's synchronization context. Callers
             // include async void continuations that may resume elsewhere.
@@ -472,6 +472,7 @@ namespace EvtaZa.Pages
                 // The list is replaced, not edited in place, so the next render rebuilds the chip
                 // set from the fresh result.
                 LevyNumbers = await exemptionService.GetExemptionLevyNumbers(ExemptionId);
+                StateHasChanged();
             }
             catch (Exception ex)
             {

@@ -64,9 +64,8 @@ namespace EvtaZa.Pages
             builder.AddAttribute(31, "TimelineAlign", TimelineAlign.End);
             builder.AddAttribute(32, "ChildContent", (RenderFragment)(timeline =>
             {
-                // Throws NullReferenceException if the dialog is visible before Show's fetch has
-                // assigned ExemptionHistory. A change that renders while the array is still null
-                // will hit this.
+                // Empty until Show's fetch has assigned ExemptionHistory, so a render before it
+                // shows an empty timeline.
                 foreach (ExemptionHistory ExemptionHistoryItem in ExemptionHistory)
                 {
                     timeline.OpenComponent<MudTimelineItem>(33);
@@ -158,6 +157,6 @@ namespace EvtaZa.Pages
 
         private Radzen.Blazor.RadzenGrid<EvtaZa.Data.GeneratedModels.ExemptionNote> ExemptionNoteGrid;
     
-        private ExemptionHistory[] ExemptionHistory;
+        private ExemptionHistory[] ExemptionHistory = new ExemptionHistory[0];
     }
 }

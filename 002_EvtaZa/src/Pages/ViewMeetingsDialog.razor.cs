@@ -23,6 +23,8 @@ namespace EvtaZa.Pages
         private MSTeamsService msTeamsService { get; set; }
         [Inject]
         ExemptionService excemptionService { get; set; }
+        [Inject]
+        private Radzen.NotificationService notificationService { get; set; }
         [Parameter]
         public bool ShowDialog { get; set; } = false;
         [Parameter]
@@ -149,14 +151,21 @@ namespace EvtaZa.Pages
 
         /// <summary>
         /// Async void so callers can fire it without awaiting; the dialog opens before the meetings
-        /// arrive, and an exception from the service call is not returned to the caller.
+        /// arrive, and an exception from the service call is shown as a notification.
         /// </summary>
         public async void Show()
         {
             ShowDialog = true;
             // Until this await completes, Meetings is null and the grid renders with no data; the
             // re-render below fills it.
-            Meetings = await msTeamsService.GetScheduledMeetings(graphService);
+            try
+            {
+                Meetings = await msTeamsService.GetScheduledMeetings(graphService);
+            }
+            catch (System.Exception ex)
+            {
+                notificationService.Notify(new Radzen.NotificationMessage { Severity = Radzen.NotificationSeverity.Error, Summary = "Oops!", Detail = ex.Message, Duration = 5000 });
+            }
 
             // Needed because the assignment happens after an await, outside Blazor's own event
             // handling, so nothing else triggers a render.

@@ -207,14 +207,21 @@ namespace EvtaZa.Pages
 
         /// <summary>
         /// ShowDialog is set before the await, but the explicit re-render comes only after the
-        /// notes for the current ExemptionId have arrived. The parent must set ExemptionId before
-        /// calling this.
+        /// notes for the current ExemptionId have arrived, or their failure is shown. The parent
+        /// must set ExemptionId before calling this.
         /// </summary>
         public async void Show()
         {
             ShowDialog = true;
-            ExemptionNotes = await excemptionService.GetExemptionNotes(ExemptionId);
-            StateHasChanged();
+            try
+            {
+                ExemptionNotes = await excemptionService.GetExemptionNotes(ExemptionId);
+                StateHasChanged();
+            }
+            catch (Exception ex)
+            {
+                await ShowNotification(new NotificationMessage { Severity = NotificationSeverity.Error, Summary = "Oops!", Detail = ex.Message, Duration = 5000 });
+            }
         }
 
         public void Close()
@@ -290,7 +297,7 @@ namespace EvtaZa.Pages
         private async Task ShowNotification(NotificationMessage message)
         {
             notificationService.Notify(message);
-            events.Add(DateTime.Now, $"{message.Severity} notification");
+            events[DateTime.Now] = $"{message.Severity} notification";
             // The re-render goes through InvokeAsync so it runs on the renderer's dispatcher,
             // whichever context the awaited service call resumed on.
             await InvokeAsync(() =>

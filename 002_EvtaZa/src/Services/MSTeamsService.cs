@@ -53,12 +53,10 @@ namespace EvtaZa.Services
             // Blocks on .Result inside an async method, so the calling thread waits for the token
             // request.
             var response = httpClient.PostAsync(tokenEndpoint, httpContent).Result.Content.ReadAsStringAsync().Result;
-            // The token is cut out of the raw JSON rather than parsed: it starts 15 characters
-            // after the matched key and the last 2 characters are dropped. This only works while
-            // access_token is the final property, so the response ends with the closing quote and
-            // brace.
-            var token1 = response.Substring(response.IndexOf("access_token\":\"")+15);
-            string token = token1.Substring(0, token1.Length - 2);
+            // The token is read from the JSON response. An error response, such as the one for a
+            // wrong secret, has no access_token, and its description is raised instead.
+            var json = JObject.Parse(response);
+            string token = (string)json["access_token"] ?? throw new InvalidOperationException((string)json["error_description"] ?? response);
 
             return await Task.FromResult(token);
         }
@@ -108,7 +106,7 @@ namespace EvtaZa.Services
                 {
                     subfolder = (await subfolderbuilder.Request().GetAsync());
                 }
-                catch
+                catch (ServiceException ex) when (ex.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
                     subfolder = null;
                 }
@@ -137,12 +135,16 @@ namespace EvtaZa.Services
         }
         public async Task<DriveItem[]> GetFiles(GraphServiceClient GraphService, string FolderPath)
         {
-            // Only the first page of children returned by Graph is read.
+            // Graph returns the children a page at a time; every page is read.
             var drivewithpath = (await GraphService.Groups[GroupID].Drive.Root.ItemWithPath(FolderPath).Children.Request().GetAsync());
             var FileList = new List<DriveItem>();
-            foreach (var driveItem in drivewithpath)
+            while (drivewithpath != null)
             {
-                FileList.Add(driveItem);
+                foreach (var driveItem in drivewithpath)
+                {
+                    FileList.Add(driveItem);
+                }
+                drivewithpath = drivewithpath.NextPageRequest == null ? null : await drivewithpath.NextPageRequest.GetAsync();
             }
             return FileList.ToArray();
         }
@@ -163,9 +165,8 @@ namespace EvtaZa.Services
             object value = null;
             driveItem.AdditionalData?.TryGetValue("@microsoft.graph.downloadUrl", out value);
 
-            // Throws if the item carries no download URL, for example a folder, because value
-            // stays null.
-            return value.ToString();
+            // An item without a download URL, for example a folder, gives null.
+            return value?.ToString();
         }
         public async Task ScheduleTeamsMeeting(GraphServiceClient GraphService, string subject, string content, DateTime StartDate, DateTime EndDate, int exemptionId, List<Attendee> AttendeesList)
         {
@@ -213,12 +214,17 @@ namespace EvtaZa.Services
         {
             var events = (await GraphService.Me.Events.Request().GetAsync());
             var EventsList = new List<Event>();
-            foreach (var driveItem in events)
+            while (events != null)
             {
-                // Keeps non-cancelled events starting now or later; Graph's start string is parsed
-                // with the server's culture and compared with local time.
-                if (driveItem.IsCancelled != true && DateTime.Compare(Convert.ToDateTime(driveItem.Start.DateTime), DateTime.Now) >= 0)
-                    EventsList.Add(driveItem);
+                foreach (var driveItem in events)
+                {
+                    // Keeps non-cancelled events starting now or later; Graph's start string is
+                    // taken in the time zone it comes with and compared in UTC.
+                    if (driveItem.IsCancelled != true && DateTime.Compare(TimeZoneInfo.ConvertTimeToUtc(Convert.ToDateTime(driveItem.Start.DateTime), TimeZoneInfo.FindSystemTimeZoneById(driveItem.Start.TimeZone)), DateTime.UtcNow) >= 0)
+                        EventsList.Add(driveItem);
+                }
+                // Graph returns the events a page at a time.
+                events = events.NextPageRequest == null ? null : await events.NextPageRequest.GetAsync();
             }
             return EventsList.ToArray();
         }

@@ -80,12 +80,15 @@ namespace EvtaZa.Services
                 ConverterProperties converterProperties = new ConverterProperties();
                 converterProperties.SetBaseUri(Path.GetFullPath(Path.Combine("HtmlTemplates", "AgendaTemplate", "TemplateImages") + Path.DirectorySeparatorChar));
                 string strHtml = html;
-                // The FileStream is never disposed here.
-                HtmlConverter.ConvertToPdf(strHtml, new FileStream(path, FileMode.Create), converterProperties);
+                // The FileStream is disposed even when the conversion throws.
+                using var pdfStream = new FileStream(path, FileMode.Create);
+                HtmlConverter.ConvertToPdf(strHtml, pdfStream, converterProperties);
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message + " - " + e.StackTrace);
+                // The caller must not hand on the path of a missing or partial PDF.
+                throw;
             }
         }
     }
