@@ -104,20 +104,37 @@ namespace App.Tests
         {
             using var context = TestApp.NewContext("User");
             var dialog = context.Render<ViewNotesDialog>(p => p.Add(d => d.ExemptionId, 1));
+
+            await WhileTheDatabaseIsOutOfReach(() => dialog.InvokeAsync(dialog.Instance.Show));
+
+            Assert.Single(context.Services.GetRequiredService<Radzen.NotificationService>().Messages);
+            Assert.Contains("View Notes", dialog.Markup);
+        }
+
+        [Fact]
+        public async Task HistoryThatCannotBeLoadedIsShownAsAMessage()
+        {
+            using var context = TestApp.NewContext("User");
+            var dialog = context.Render<ViewExemptionHistoryDialog>(p => p.Add(d => d.ExemptionId, 1));
+
+            await WhileTheDatabaseIsOutOfReach(() => dialog.InvokeAsync(dialog.Instance.Show));
+
+            Assert.Single(context.Services.GetRequiredService<Radzen.NotificationService>().Messages);
+            Assert.Contains("View Exemption History", dialog.Markup);
+        }
+
+        private static async Task WhileTheDatabaseIsOutOfReach(Func<Task> action)
+        {
             var connection = Environment.GetEnvironmentVariable("ConnectionStrings__EvtaZaContext");
-            // The database is out of reach while the dialog opens.
             Environment.SetEnvironmentVariable("ConnectionStrings__EvtaZaContext", connection.Replace("Port=5432", "Port=1"));
             try
             {
-                await dialog.InvokeAsync(dialog.Instance.Show);
+                await action();
             }
             finally
             {
                 Environment.SetEnvironmentVariable("ConnectionStrings__EvtaZaContext", connection);
             }
-
-            Assert.Single(context.Services.GetRequiredService<Radzen.NotificationService>().Messages);
-            Assert.Contains("View Notes", dialog.Markup);
         }
 
         [Fact]

@@ -121,15 +121,22 @@ namespace EvtaZa.Pages
         
         /// <summary>
         /// async void: ShowDialog is set before the fetch, and a failure in GetExemptionHistory is
-        /// not caught here. The first StateHasChanged runs only after the fetch returns, so the
-        /// timeline renders with loaded data.
+        /// shown as a notification. The first StateHasChanged runs only after the fetch returns,
+        /// so the timeline renders with loaded data.
         /// </summary>
         public async void Show()
         {           
             ShowDialog = true;            
             // The fetch runs again on every Show, so the timeline reflects the current ExemptionId
             // each time the dialog opens.
-            ExemptionHistory = await excemptionService.GetExemptionHistory(ExemptionId);
+            try
+            {
+                ExemptionHistory = await excemptionService.GetExemptionHistory(ExemptionId);
+            }
+            catch (System.Exception ex)
+            {
+                notificationService.Notify(new Radzen.NotificationMessage { Severity = Radzen.NotificationSeverity.Error, Summary = "Oops!", Detail = ex.Message, Duration = 5000 });
+            }
             StateHasChanged();
         }      
         
@@ -150,6 +157,9 @@ namespace EvtaZa.Pages
 
         [Inject]
         private EvtaZa.Services.ExemptionService excemptionService { get; set; }
+
+        [Inject]
+        private Radzen.NotificationService notificationService { get; set; }
 
         private Microsoft.AspNetCore.Identity.IdentityUser user = new Microsoft.AspNetCore.Identity.IdentityUser();
 
