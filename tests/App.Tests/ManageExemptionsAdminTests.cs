@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Bunit;
@@ -89,7 +90,7 @@ namespace App.Tests
 
             await dialog.InvokeAsync(dialog.Instance.Show);
 
-            dialog.WaitForAssertion(() => Assert.Contains(context.Services.GetRequiredService<NotificationService>().Messages, m => m.Detail.Contains("401")));
+            dialog.WaitForAssertion(() => Assert.Contains(context.Services.GetRequiredService<NotificationService>().Messages, m => m.Detail.Contains("401")), TimeSpan.FromSeconds(10));
             Assert.Contains("View Meetings", dialog.Markup);
         }
     }

@@ -90,6 +90,9 @@ namespace App.Tests
             var listed = (await teams.GetMeetings(graph)).Select(e => e.Subject).ToList();
             Assert.Equal(11, listed.Count(s => s.StartsWith("Upcoming " + tag)));
             Assert.DoesNotContain("Started " + tag, listed);
+            // The meetings dialog shows five a page; these would push other meetings off its first.
+            foreach (var file in Directory.GetFiles(Path.Combine(TestApp.StandInsData, "events")).Where(f => File.ReadAllText(f).Contains(tag)))
+                File.Delete(file);
         }
 
         [Fact]
