@@ -90,6 +90,54 @@ namespace App.Tests
         }
 
         [Fact]
+        public void TheHistoryDialogShownByItsParameterRendersAnEmptyTimelineBeforeAnyFetch()
+        {
+            using var context = TestApp.NewContext("User");
+
+            var dialog = context.Render<ViewExemptionHistoryDialog>(p => p.Add(d => d.ShowDialog, true));
+
+            Assert.Empty(dialog.FindAll(".mud-timeline-item"));
+        }
+
+        [Fact]
+        public async Task NotesThatCannotBeLoadedAreShownAsAMessage()
+        {
+            using var context = TestApp.NewContext("User");
+            var dialog = context.Render<ViewNotesDialog>(p => p.Add(d => d.ExemptionId, 1));
+
+            await WhileTheDatabaseIsOutOfReach(() => dialog.InvokeAsync(dialog.Instance.Show));
+
+            Assert.Single(context.Services.GetRequiredService<Radzen.NotificationService>().Messages);
+            Assert.Contains("View Notes", dialog.Markup);
+        }
+
+        [Fact]
+        public async Task HistoryThatCannotBeLoadedIsShownAsAMessage()
+        {
+            using var context = TestApp.NewContext("User");
+            var dialog = context.Render<ViewExemptionHistoryDialog>(p => p.Add(d => d.ExemptionId, 1));
+
+            await WhileTheDatabaseIsOutOfReach(() => dialog.InvokeAsync(dialog.Instance.Show));
+
+            Assert.Single(context.Services.GetRequiredService<Radzen.NotificationService>().Messages);
+            Assert.Contains("View Exemption History", dialog.Markup);
+        }
+
+        private static async Task WhileTheDatabaseIsOutOfReach(Func<Task> action)
+        {
+            var connection = Environment.GetEnvironmentVariable("ConnectionStrings__EvtaZaContext");
+            Environment.SetEnvironmentVariable("ConnectionStrings__EvtaZaContext", connection.Replace("Port=5432", "Port=1"));
+            try
+            {
+                await action();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ConnectionStrings__EvtaZaContext", connection);
+            }
+        }
+
+        [Fact]
         public async Task EditAndNewOpenTheFormAndDeleteRemovesTheApplication()
         {
             var user = TestApp.CreateUser();

@@ -67,6 +67,35 @@ namespace App.Tests
         }
 
         [Fact]
+        public async Task AWrongSecretGivesTheTokenEndpointsErrorAndNoToken()
+        {
+            var settings = new ConfigurationBuilder().AddConfiguration(TestApp.Get<IConfiguration>())
+                .AddInMemoryCollection(new Dictionary<string, string> { ["MSGraphSettings:clientSecret"] = "not-the-secret" }).Build();
+
+            var error = await Assert.ThrowsAsync<InvalidOperationException>(() => new EvtaZa.Services.MSTeamsService(settings).GetToken());
+            Assert.Contains("Invalid client secret", error.Message);
+        }
+
+        [Fact]
+        public async Task UpcomingMeetingsOfEveryPageAreListedButNotOneThatStartedAnHourAgo()
+        {
+            var (teams, graph) = await SignIn();
+            var tag = Guid.NewGuid().ToString("N");
+            for (var i = 0; i < 11; i++)
+                await teams.ScheduleTeamsMeeting(graph, $"Upcoming {tag} {i}", "<p>Agenda</p>", DateTime.Now.AddDays(2), DateTime.Now.AddDays(2).AddHours(1), 42, new List<Attendee>());
+            // Meetings are made in South African time; this one began an hour ago.
+            var started = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow.AddHours(-1), "South Africa Standard Time");
+            await teams.ScheduleTeamsMeeting(graph, "Started " + tag, "<p>Agenda</p>", started, started.AddHours(2), 42, new List<Attendee>());
+
+            var listed = (await teams.GetMeetings(graph)).Select(e => e.Subject).ToList();
+            Assert.Equal(11, listed.Count(s => s.StartsWith("Upcoming " + tag)));
+            Assert.DoesNotContain("Started " + tag, listed);
+            // The meetings dialog shows five a page; these would push other meetings off its first.
+            foreach (var file in Directory.GetFiles(Path.Combine(TestApp.StandInsData, "events")).Where(f => File.ReadAllText(f).Contains(tag)))
+                File.Delete(file);
+        }
+
+        [Fact]
         public async Task BothMessageServicesPutTheFilledTemplateInTheOutbox()
         {
             var first = Guid.NewGuid().ToString("N");
