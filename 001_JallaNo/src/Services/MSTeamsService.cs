@@ -227,9 +227,10 @@ namespace JallaNo.Services
 
             foreach (var item in meetings)
             {
-               // Compares the meeting start with server local time. Convert.ToDateTime parses in
-               // the current culture, and only the first page of events is checked.
-               if ((item.IsCancelled == true) || (Convert.ToDateTime(item.Start.DateTime) < DateTime.Now))  
+               // Compares the meeting start, taken in the time zone it comes with, with the time
+               // now in UTC. Convert.ToDateTime parses in the current culture, and only the first
+               // page of events is checked.
+               if ((item.IsCancelled == true) || (TimeZoneInfo.ConvertTimeToUtc(Convert.ToDateTime(item.Start.DateTime), TimeZoneInfo.FindSystemTimeZoneById(item.Start.TimeZone)) < DateTime.UtcNow))  
                 {           
                    //do not include if the meeting is cancelled or already started
                 }

@@ -40,7 +40,7 @@ namespace EvtaZa.Services
             string clientSecret = Configuration.GetSection("MSGraphSettings").GetSection("clientSecret").Value;
             string tenantId = Configuration.GetSection("MSGraphSettings").GetSection("TenantID").Value;
 
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             // Client-credentials grant for the v1 token endpoint; every value is escaped because
             // the body is form-urlencoded.
             string bodyString = $"client_id={Uri.EscapeDataString(clientId)}" +

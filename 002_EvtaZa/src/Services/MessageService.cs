@@ -25,7 +25,7 @@ namespace EvtaZa.Services
 
         public async Task<bool> SendEmail(string toAddress, string mailSubject, string applicantName, string mailBodyContent)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             // The template path is built from the working directory, so it resolves when the
             // process runs from the content root.
             string path = Path.Combine(System.IO.Directory.GetCurrentDirectory(), "HtmlTemplates", "EmailNotificationTemplate", "EmailNotificationTemplate.Html");
@@ -44,7 +44,7 @@ namespace EvtaZa.Services
             string address = Configuration.GetSection("EmailAPISettings").GetSection("PostURL").Value;
             HttpContent httpContent = new StringContent(myContent, System.Text.Encoding.UTF8, "application/json");
 
-            HttpResponseMessage httpResponseMessage = await client.PostAsync(address, httpContent);
+            using HttpResponseMessage httpResponseMessage = await client.PostAsync(address, httpContent);
 
             // Only the HTTP status is reported; the response body is not read.
             if (httpResponseMessage.IsSuccessStatusCode)
