@@ -109,11 +109,11 @@ namespace JallaNo.Services
                 DriveItem checkfolder;
                 try
                 {
-                    // Any failure, not only a not-found result, is treated as a missing folder,
-                    // and creating it is then attempted.
+                    // Only a not-found result is treated as a missing folder, and creating it is
+                    // then attempted; any other failure is raised.
                     checkfolder = await builder.Request().GetAsync();  //test if folder exists
                 }
-                catch
+                catch (ServiceException ex) when (ex.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
                     checkfolder = null;
                 }
@@ -146,15 +146,16 @@ namespace JallaNo.Services
             List<DriveItem> items=new List<DriveItem>();
             try
             {
-                // Returns only the first page of children. Errors are swallowed and give an empty
+                // Returns the children of every page. Errors are swallowed and give an empty
                 // array.
                 var files = await GraphService.Groups[GroupID].Drive.Root.ItemWithPath(FolderPath).Children.Request().GetAsync();
-                if (files is not null)
+                while (files is not null)
                 {
                     foreach (var item in files)
                     {
                         items.Add(item);
                     }
+                    files = files.NextPageRequest == null ? null : await files.NextPageRequest.GetAsync();
                 }
             }
             catch (Exception)
@@ -225,19 +226,23 @@ namespace JallaNo.Services
 
             var meetingslist = new List<Event>();
 
-            foreach (var item in meetings)
+            while (meetings != null)
             {
-               // Compares the meeting start, taken in the time zone it comes with, with the time
-               // now in UTC. Convert.ToDateTime parses in the current culture, and only the first
-               // page of events is checked.
-               if ((item.IsCancelled == true) || (TimeZoneInfo.ConvertTimeToUtc(Convert.ToDateTime(item.Start.DateTime), TimeZoneInfo.FindSystemTimeZoneById(item.Start.TimeZone)) < DateTime.UtcNow))  
-                {           
-                   //do not include if the meeting is cancelled or already started
-                }
-               else
+                foreach (var item in meetings)
                 {
-                    meetingslist.Add(item);
+                   // Compares the meeting start, taken in the time zone it comes with, with the time
+                   // now in UTC. Convert.ToDateTime parses in the current culture.
+                   if ((item.IsCancelled == true) || (TimeZoneInfo.ConvertTimeToUtc(Convert.ToDateTime(item.Start.DateTime), TimeZoneInfo.FindSystemTimeZoneById(item.Start.TimeZone)) < DateTime.UtcNow))  
+                    {           
+                       //do not include if the meeting is cancelled or already started
+                    }
+                   else
+                    {
+                        meetingslist.Add(item);
+                    }
                 }
+                // Graph returns the events a page at a time; every page is checked.
+                meetings = meetings.NextPageRequest == null ? null : await meetings.NextPageRequest.GetAsync();
             }
 
 

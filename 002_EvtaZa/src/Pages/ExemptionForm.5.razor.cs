@@ -729,9 +729,9 @@ namespace EvtaZa.Pages
         {
             notificationService.Notify(message);
 
-            // events is keyed by DateTime.Now, so two notifications at the same tick would collide
-            // on Add.
-            events.Add(DateTime.Now, $"{message.Severity} notification");
+            // events is keyed by DateTime.Now, so two notifications at the same tick share one
+            // entry.
+            events[DateTime.Now] = $"{message.Severity} notification";
 
             await InvokeAsync(() =>
             {
