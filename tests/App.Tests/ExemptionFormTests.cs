@@ -132,17 +132,8 @@ namespace App.Tests
         {
             var user = TestApp.CreateUser();
             var applied = Submit(user, "Update " + Guid.NewGuid().ToString("N")[..8]);
-            using var context = TestApp.NewContextAs(user.UserName, "User");
-            var page = Open(context, applied, 0);
-            page.WaitForAssertion(() => Assert.Equal(applied.NameOfApplicant, page.Find("#nameOfApplicant").GetAttribute("value")));
 
-            page.Find("#contactPerson").Change("Sipho Dlamini");
-            page.Find("form#ExemptionForm").Submit();
-
-            WaitForNavigation(context, "ManageExemptionsUser");
-            var updated = Exemptions.GetExemption(applied.ExemptionId).Result;
-            Assert.Equal("Sipho Dlamini", updated.ContactPerson);
-            Assert.Equal(applied.DateOfCreation, updated.DateOfCreation);
+            var updated = UpdateContactPerson(user, applied);
             Assert.NotNull(applied.ExemptionAffidavitID);
             Assert.Equal(applied.ExemptionAffidavitID, updated.ExemptionAffidavitID);
         }
@@ -152,17 +143,8 @@ namespace App.Tests
         {
             var user = TestApp.CreateUser();
             var applied = Exemptions.GetExemption((await TestExemptions.Create(user.Id, (int)Status.DetailsMissing)).ExemptionId).Result;
-            using var context = TestApp.NewContextAs(user.UserName, "User");
-            var page = Open(context, applied, 0);
-            page.WaitForAssertion(() => Assert.Equal(applied.NameOfApplicant, page.Find("#nameOfApplicant").GetAttribute("value")));
 
-            page.Find("#contactPerson").Change("Sipho Dlamini");
-            page.Find("form#ExemptionForm").Submit();
-
-            WaitForNavigation(context, "ManageExemptionsUser");
-            var updated = Exemptions.GetExemption(applied.ExemptionId).Result;
-            Assert.Equal("Sipho Dlamini", updated.ContactPerson);
-            Assert.Equal(applied.DateOfCreation, updated.DateOfCreation);
+            UpdateContactPerson(user, applied);
         }
 
         [Fact]
@@ -272,6 +254,23 @@ namespace App.Tests
 
             WaitForNavigation(context, "ManageExemptionsUser");
             return OnlyApplicationOf(user);
+        }
+
+        /// <summary>The user opens the application, changes its contact person and saves; the stored row afterwards, its creation date kept.</summary>
+        private static ExemptionApplicant UpdateContactPerson(IdentityUser user, ExemptionApplicant applied)
+        {
+            using var context = TestApp.NewContextAs(user.UserName, "User");
+            var page = Open(context, applied, 0);
+            page.WaitForAssertion(() => Assert.Equal(applied.NameOfApplicant, page.Find("#nameOfApplicant").GetAttribute("value")));
+
+            page.Find("#contactPerson").Change("Sipho Dlamini");
+            page.Find("form#ExemptionForm").Submit();
+
+            WaitForNavigation(context, "ManageExemptionsUser");
+            var updated = Exemptions.GetExemption(applied.ExemptionId).Result;
+            Assert.Equal("Sipho Dlamini", updated.ContactPerson);
+            Assert.Equal(applied.DateOfCreation, updated.DateOfCreation);
+            return updated;
         }
 
         private static void Fill(IRenderedComponent<ExemptionForm> page, string name, string email, string emptyField = null)
