@@ -113,7 +113,7 @@ namespace JallaNo.Pages
             builder.AddAttribute(4, "PageSize", 5);
             builder.AddAttribute(5, "AllowPaging", true);
             builder.AddAttribute(6, "ShowPagingSummary", true);
-            builder.AddAttribute(7, "Data", (IEnumerable<Peruser>)AllPerusers);
+            builder.AddAttribute(7, "Data", AllPerusers);
             builder.AddAttribute(8, "Columns", (RenderFragment)(columns =>
             {
                 // The system number column is marked not filterable. With AllowFiltering false on
@@ -142,7 +142,7 @@ namespace JallaNo.Pages
             builder.AddAttribute(6, "AllowPaging", true);
             builder.AddAttribute(7, "PagerPosition", PagerPosition.Top);
             builder.AddAttribute(8, "ShowPagingSummary", true);
-            builder.AddAttribute(9, "Data", (IEnumerable<Commissioner>)AllCommissioners);
+            builder.AddAttribute(9, "Data", AllCommissioners);
             builder.AddAttribute(10, "LogicalFilterOperator", LogicalFilterOperator.Or);
             builder.AddAttribute(11, "Columns", (RenderFragment)(columns =>
             {
@@ -168,7 +168,7 @@ namespace JallaNo.Pages
             builder.AddAttribute(6, "AllowPaging", true);
             builder.AddAttribute(7, "PagerPosition", PagerPosition.Top);
             builder.AddAttribute(8, "ShowPagingSummary", true);
-            builder.AddAttribute(9, "Data", (IEnumerable<CaseManagementOfficer>)AllCaseManagementOfficers);
+            builder.AddAttribute(9, "Data", AllCaseManagementOfficers);
             builder.AddAttribute(10, "LogicalFilterOperator", LogicalFilterOperator.Or);
             builder.AddAttribute(11, "Columns", (RenderFragment)(columns =>
             {

@@ -69,7 +69,7 @@ namespace JallaNo.Pages
 
         private object commissionerID;
 
-        private object Id;
+        private object caseManagementOfficerID;
 
         NotifyAfterPerusal notifyAfterPerusal = new NotifyAfterPerusal();
 
@@ -123,7 +123,7 @@ namespace JallaNo.Pages
                 ObjCase.DispACommissionerEmail, value => ObjCase.DispACommissionerEmail = value, () => ObjCase.DispACommissionerEmail);
 
             RenderDropDown(builder, 5, "DispACmoemail", "CMO email: ", AllCaseManagementOfficers, "CMO", "Id",
-                CaseManagementOfficerOnChange, Id, value => Id = value, () => Id);
+                CaseManagementOfficerOnChange, caseManagementOfficerID, value => caseManagementOfficerID = value, () => caseManagementOfficerID);
 
             RenderTextField(builder, 6, "Notes", "Notes: ", "Enter Notes", false,
                 ObjCase.Notes, value => ObjCase.Notes = value, () => ObjCase.Notes);
@@ -235,11 +235,11 @@ namespace JallaNo.Pages
             }
 
             // The officer is matched by the stored email. As with the commissioner, the last row
-            // wins and no match leaves Id null.
+            // wins and no match leaves caseManagementOfficerID null.
             caseManagementOfficer = await _disputeAwardService.GetCaseManagementOfficerID(ObjCase.DispACmoemail);
             foreach (var cmo in caseManagementOfficer)
             {
-                Id = cmo.Id;
+                caseManagementOfficerID = cmo.Id;
             }
 
             AllCommissioners = await _disputeAwardService.GetAllCommissioners();

@@ -36,7 +36,7 @@ namespace JallaNo.Pages
             {
                 cardBuilder.OpenComponent<EditForm>(6);
                 cardBuilder.AddAttribute(7, "Model", this.formModel);
-                cardBuilder.AddAttribute(8, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, (Func<Task>)this.HandleValidSubmit));
+                cardBuilder.AddAttribute(8, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, this.HandleValidSubmit));
                 // The EditContext passed in is not used; the fields read formModel directly, which
                 // is the same object given as Model.
                 cardBuilder.AddAttribute(9, "ChildContent", (RenderFragment<EditContext>)(context => formBuilder =>

@@ -124,7 +124,7 @@ namespace JallaNo.Services
                     // Parentfolder moves down each pass.
                     var children = Parentfolder.Children.Request();
                     var Newfolder = new DriveItem { Name = folder, Folder = new Folder { } };
-                    var i = await children.AddAsync(Newfolder);
+                    await children.AddAsync(Newfolder);
 
                     builder = GraphService.Groups[GroupID].Drive.Root.ItemWithPath(folderpath);
                 }

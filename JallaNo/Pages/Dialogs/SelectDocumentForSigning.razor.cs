@@ -116,7 +116,7 @@ namespace JallaNo.Pages.Dialogs
             builder.AddAttribute(34, "ValueProperty", "Id");
             // Value, ValueChanged and ValueExpression together form a two-way binding on
             // DocumentId.
-            builder.AddAttribute(35, "Value", (object)DocumentId);
+            builder.AddAttribute(35, "Value", DocumentId);
             builder.AddAttribute(36, "ValueChanged", EventCallback.Factory.Create<int?>(this, value => { DocumentId = value; }));
             builder.AddAttribute(37, "ValueExpression", (Expression<Func<int?>>)(() => DocumentId));
             builder.CloseComponent();
@@ -164,13 +164,12 @@ namespace JallaNo.Pages.Dialogs
             // throws.
             driveItems = await msTeamsService.GetFolderFiles(this.GraphService, "Dispute Awards System/" + disputeAward.DispACmscaseNum);
 
-            Stream await_stream = await GraphService
+            using Stream stream = await GraphService
            .Drives[driveItems[Convert.ToInt32(DocumentId)].ParentReference.DriveId]
            .Items[driveItems[Convert.ToInt32(DocumentId)].Id]
            .Content
            .Request()
            .GetAsync();
-            using Stream stream = await_stream;
             // The dialog closes once the content is fetched, before the local save and the upload.
             // Later failures happen with the dialog already hidden.
             Close();
@@ -225,7 +224,7 @@ namespace JallaNo.Pages.Dialogs
             }
 
                 //UpdateDisputeAwardStatus: InProcess, or SigniFlowError when the document was refused
-                await _disputeAwardService.UpdateDisputeAwardStatus(disputeAward.DispAId, sent ? 4 : 3);
+                await _disputeAwardService.UpdateDisputeAwardStatus(disputeAward.DispAId, (int)(sent ? DisputeAwardService.DisputeAwardStatus.InProcess : DisputeAwardService.DisputeAwardStatus.SigniFlowError));
 
                     //Empty this send's folder in the temporary uploads folder
                     DirectoryInfo directory = new System.IO.DirectoryInfo(Path.GetDirectoryName(path));
