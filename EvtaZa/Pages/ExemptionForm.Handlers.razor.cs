@@ -131,7 +131,7 @@ namespace EvtaZa.Pages
                             BusinessAMemberOfARegisteredEmployers = businessAMemberOfARegisteredEmployers,
                             DateOfCreation = DateTime.Now,
                             ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
-                            ExemptionStatusId = 9,
+                            ExemptionStatusId = (int)ExemptionService.ExemptStatuses.Draft,
                             ExemptionTypeId = SelectedValue,
                             IsDeleted = false,
                             EmployerAMemberOfMedicalAid = employerAMemberOfMedicalAid
@@ -278,7 +278,7 @@ namespace EvtaZa.Pages
                             BusinessAMemberOfARegisteredEmployers = businessAMemberOfARegisteredEmployers,
                             DateOfCreation = DateTime.Now,
                             ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
-                            ExemptionStatusId = 2,
+                            ExemptionStatusId = (int)ExemptionService.ExemptStatuses.DetailsMissing,
                             ExemptionTypeId = SelectedValue,
                             IsDeleted = false,
                             EmployerAMemberOfMedicalAid = employerAMemberOfMedicalAid
@@ -304,7 +304,7 @@ namespace EvtaZa.Pages
 
                         //Upload Temp Attachment Files
 
-                        int medicalAidFileCount = 0;
+                        int attachmentFileCount = 0;
                         foreach (var file in _addedAttachmentFiles)
                         {
 
@@ -312,14 +312,13 @@ namespace EvtaZa.Pages
 
                             await msTeamsService.CreateUserFolder(GraphService, CreateFileAttachFolderP(ExemptionId));
 
-                            // The counter keeps its medical-aid name but indexes attachmentfiles
-                            // here, in step with _addedAttachmentFiles.
-                            string AttachFileP = CreateFileAttachFolderP(ExemptionId) + "/" + PathSegment(attachmentfiles[medicalAidFileCount].Name);
+                            // The counter indexes attachmentfiles here, in step with _addedAttachmentFiles.
+                            string AttachFileP = CreateFileAttachFolderP(ExemptionId) + "/" + PathSegment(attachmentfiles[attachmentFileCount].Name);
 
                             await msTeamsService.UploadFile(GraphService, stream, AttachFileP);
 
                             stream.Close();
-                            medicalAidFileCount++;
+                            attachmentFileCount++;
 
 
 
@@ -485,7 +484,7 @@ namespace EvtaZa.Pages
                     BusinessAMemberOfARegisteredEmployers = businessAMemberOfARegisteredEmployers,
                     DateOfCreation = NewExemptionForm.DateOfCreation,
                     ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
-                    ExemptionStatusId = 3,
+                    ExemptionStatusId = (int)ExemptionService.ExemptStatuses.Approved,
                     ExemptionAffidavitID = exemptionApplicant.ExemptionAffidavitID,
                     ExemptionTypeId = NewExemptionForm.ExemptionTypeId,
                     IsDeleted = false,
@@ -564,7 +563,7 @@ namespace EvtaZa.Pages
                     BusinessAMemberOfARegisteredEmployers = businessAMemberOfARegisteredEmployers,
                     DateOfCreation = NewExemptionForm.DateOfCreation,
                     ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
-                    ExemptionStatusId = 4,
+                    ExemptionStatusId = (int)ExemptionService.ExemptStatuses.Declined,
                     ExemptionAffidavitID = exemptionApplicant.ExemptionAffidavitID,
                     ExemptionTypeId = NewExemptionForm.ExemptionTypeId,
                     IsDeleted = false,

@@ -86,7 +86,7 @@ namespace EvtaZa.Pages
                             BusinessAMemberOfARegisteredEmployers = businessAMemberOfARegisteredEmployers,
                             DateOfCreation = NewExemptionForm.DateOfCreation,
                             ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
-                            ExemptionStatusId = 6,
+                            ExemptionStatusId = (int)ExemptionService.ExemptStatuses.ReviewInProgress,
                             ExemptionAffidavitID = exemptionApplicant.ExemptionAffidavitID,
                             ExemptionTypeId = NewExemptionForm.ExemptionTypeId,
                             EmployerAMemberOfMedicalAid = employerAMemberOfMedicalAid,

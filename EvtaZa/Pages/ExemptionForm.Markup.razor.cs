@@ -9,6 +9,7 @@ using MudBlazor;
 using Newtonsoft.Json;
 using EvtaZa.Data;
 using EvtaZa.Data.GeneratedModels;
+using EvtaZa.Services;
 using Radzen;
 using Radzen.Blazor;
 using System;
@@ -99,21 +100,21 @@ namespace EvtaZa.Pages
             // returns. Only a new application reaches the attachment-count check.
             if (ExemptionId != 0)
             {
-                // Status 9 still shows "Submit Application". Every other status shows "Update
+                // A draft still shows "Submit Application". Every other status shows "Update
                 // Application". Both need the form to be editable (ReadOnly != 1).
-                if (ReadOnly != 1 && NewExemptionForm.ExemptionStatusId == 9)
+                if (ReadOnly != 1 && NewExemptionForm.ExemptionStatusId == (int)ExemptionService.ExemptStatuses.Draft)
                 {
                     builder.AddMarkupContent(0, "<button type=\"submit\" form=\"ExemptionForm\" class=\"btn btn-info\" Style=\"margin-top:10px\">Submit Application</button><br><br>");
                     RenderSpinner(builder, 1);
                     return;
                 }
-                if (ReadOnly != 1 && NewExemptionForm.ExemptionStatusId != 9)
+                if (ReadOnly != 1 && NewExemptionForm.ExemptionStatusId != (int)ExemptionService.ExemptStatuses.Draft)
                 {
                     builder.AddMarkupContent(4, "<button type=\"submit\" form=\"ExemptionForm\" class=\"btn btn-info\" Style=\"margin-top:10px\">Update Application</button><br><br>");
                     RenderSpinner(builder, 5);
                     return;
                 }
-                if (ReadOnly != 1 || NewExemptionForm.ExemptionStatusId != 3 && NewExemptionForm.ExemptionStatusId != 4 && NewExemptionForm.ExemptionStatusId != 5 && NewExemptionForm.ExemptionStatusId != 6 && NewExemptionForm.ExemptionStatusId != 7 && NewExemptionForm.ExemptionStatusId != 8)
+                if (ReadOnly != 1 || NewExemptionForm.ExemptionStatusId != (int)ExemptionService.ExemptStatuses.Approved && NewExemptionForm.ExemptionStatusId != (int)ExemptionService.ExemptStatuses.Declined && NewExemptionForm.ExemptionStatusId != (int)ExemptionService.ExemptStatuses.PendingReview && NewExemptionForm.ExemptionStatusId != (int)ExemptionService.ExemptStatuses.ReviewInProgress && NewExemptionForm.ExemptionStatusId != (int)ExemptionService.ExemptStatuses.MeetingScheduled && NewExemptionForm.ExemptionStatusId != (int)ExemptionService.ExemptStatuses.MeetingHeld)
                 {
                     builder.AddMarkupContent(8, "<button type=\"submit\" form=\"ExemptionForm\" class=\"btn btn-info\" Style=\"margin-top:10px\">Submit Application</button><br><br>");
                     RenderSpinner(builder, 9);
@@ -514,7 +515,7 @@ namespace EvtaZa.Pages
             // text shown. The Change handler fires alongside the ValueChanged that stores the id.
             builder.OpenComponent<RadzenDropDown<int>>(7);
             builder.AddAttribute(8, "AllowClear", true);
-            builder.AddAttribute(9, "Data", (System.Collections.IEnumerable)ExemptionTypes);
+            builder.AddAttribute(9, "Data", ExemptionTypes);
             builder.AddAttribute(10, "class", "w-100");
             builder.AddAttribute(11, "TextProperty", "ET_Title");
             builder.AddAttribute(12, "Placeholder", "Select Type of Exemption...");
@@ -522,7 +523,7 @@ namespace EvtaZa.Pages
             builder.AddAttribute(14, "Change", EventCallback.Factory.Create<object>(this, args => OnExemptionTypeChange(args)));
             // Radzen takes Value as object, so the int id is boxed here. ValueChanged writes the
             // int back onto the model.
-            builder.AddAttribute(15, "Value", (object)NewExemptionForm.ExemptionTypeId);
+            builder.AddAttribute(15, "Value", NewExemptionForm.ExemptionTypeId);
             builder.AddAttribute(16, "ValueChanged", EventCallback.Factory.Create<int>(this, value => NewExemptionForm.ExemptionTypeId = value));
             builder.AddAttribute(17, "ValueExpression", (Expression<Func<int>>)(() => NewExemptionForm.ExemptionTypeId));
             builder.AddComponentReferenceCapture(18, component => ExemptionTypeDropdown = (RadzenDropDown<int>)component);

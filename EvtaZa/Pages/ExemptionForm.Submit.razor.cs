@@ -36,9 +36,7 @@ namespace EvtaZa.Pages
                 // entry when not.
                 if (ExemptionId != 0) //EDIT
                 {
-                    // The result is treated as complete only when it is exactly true. A false, a
-                    // null or any non-bool result takes the incomplete path.
-                    ExcemptionApplicationCompleted = await exemptionService.CheckExemptionComplete(NewExemptionForm) as bool? == true;
+                    ExcemptionApplicationCompleted = await exemptionService.CheckExemptionComplete(NewExemptionForm);
                     if (!ExcemptionApplicationCompleted)
                     {
                         try
@@ -65,7 +63,7 @@ namespace EvtaZa.Pages
                                 BusinessAMemberOfARegisteredEmployers = businessAMemberOfARegisteredEmployers,
                                 DateOfCreation = NewExemptionForm.DateOfCreation,
                                 ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
-                                ExemptionStatusId = 2,
+                                ExemptionStatusId = (int)ExemptionService.ExemptStatuses.DetailsMissing,
                                 ExemptionAffidavitID = (await exemptionService.GetExemption(NewExemptionForm.ExemptionId)).ExemptionAffidavitID,
                                 ExemptionTypeId = NewExemptionForm.ExemptionTypeId,
                                 IsDeleted = false,
@@ -182,7 +180,7 @@ namespace EvtaZa.Pages
                                 BusinessAMemberOfARegisteredEmployers = businessAMemberOfARegisteredEmployers,
                                 DateOfCreation = NewExemptionForm.DateOfCreation,
                                 ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
-                                ExemptionStatusId = 1,
+                                ExemptionStatusId = (int)ExemptionService.ExemptStatuses.Submitted,
                                 ExemptionAffidavitID = (await exemptionService.GetExemption(NewExemptionForm.ExemptionId)).ExemptionAffidavitID,
                                 ExemptionTypeId = NewExemptionForm.ExemptionTypeId,
                                 IsDeleted = false,
@@ -199,8 +197,8 @@ namespace EvtaZa.Pages
                             });
 
                             //File Attachment
-                            int medicalAidFileCount = 0;
-                            // In this branch the counter named medicalAidFileCount indexes the
+                            int attachmentFileCount = 0;
+                            // In this branch the counter named attachmentFileCount indexes the
                             // attachment names, and i indexes the medical aid names. Each counter
                             // must still move in step with its own byte list.
                             foreach (byte[] item in _addedAttachmentFiles)
@@ -209,10 +207,10 @@ namespace EvtaZa.Pages
                                 await msTeamsService.CreateUserFolder(GraphService, CreateFileAttachFolderP(ExemptionId));
                                 // The name comes from attachmentfiles at the same position as the
                                 // byte array being uploaded.
-                                string spPath = CreateFileAttachFolderP(ExemptionId) + "/" + GetUploadFileName(attachmentfiles[medicalAidFileCount].Name);
+                                string spPath = CreateFileAttachFolderP(ExemptionId) + "/" + GetUploadFileName(attachmentfiles[attachmentFileCount].Name);
                                 await msTeamsService.UploadFile(GraphService, fileStream, spPath);
                                 fileStream.Close();
-                                medicalAidFileCount++;
+                                attachmentFileCount++;
                             }
 
                             //Affidavit
@@ -272,7 +270,7 @@ namespace EvtaZa.Pages
                     // For a new application, a complete form gets status 1 and "Submitted", and an
                     // incomplete one gets status 2 and "Details Missing". This matches the pairing
                     // used in the edit branch.
-                    ExcemptionApplicationCompleted = await exemptionService.CheckExemptionComplete(NewExemptionForm) as bool? == true;
+                    ExcemptionApplicationCompleted = await exemptionService.CheckExemptionComplete(NewExemptionForm);
                     if (ExcemptionApplicationCompleted)
                     {
                         try
@@ -297,7 +295,7 @@ namespace EvtaZa.Pages
                                 BusinessAMemberOfARegisteredEmployers = businessAMemberOfARegisteredEmployers,
                                 DateOfCreation = System.DateTime.Now,
                                 ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
-                                ExemptionStatusId = 1,
+                                ExemptionStatusId = (int)ExemptionService.ExemptStatuses.Submitted,
                                 ExemptionTypeId = SelectedValue,
                                 IsDeleted = false,
                                 EmployerAMemberOfMedicalAid = employerAMemberOfMedicalAid,
@@ -406,7 +404,7 @@ namespace EvtaZa.Pages
                                 BusinessAMemberOfARegisteredEmployers = businessAMemberOfARegisteredEmployers,
                                 DateOfCreation = System.DateTime.Now,
                                 ParticularsOfEmpOrg = NewExemptionForm.ParticularsOfEmpOrg,
-                                ExemptionStatusId = 2,
+                                ExemptionStatusId = (int)ExemptionService.ExemptStatuses.DetailsMissing,
                                 ExemptionTypeId = SelectedValue,
                                 IsDeleted = false,
                                 EmployerAMemberOfMedicalAid = employerAMemberOfMedicalAid,
@@ -432,17 +430,17 @@ namespace EvtaZa.Pages
                             ExemptionId = Exemption.ExemptionId;
 
                             //File Attachment
-                            int medicalAidFileCount = 0;
-                            // As in the edit branch, medicalAidFileCount here indexes
+                            int attachmentFileCount = 0;
+                            // As in the edit branch, attachmentFileCount here indexes
                             // attachmentfiles. It must advance once per attachment byte array.
                             foreach (byte[] item in _addedAttachmentFiles)
                             {
                                 MemoryStream fileStream = new MemoryStream(item);
                                 await msTeamsService.CreateUserFolder(GraphService, CreateFileAttachFolderP(ExemptionId));
-                                string spPath = CreateFileAttachFolderP(ExemptionId) + "/" + GetUploadFileName(attachmentfiles[medicalAidFileCount].Name);
+                                string spPath = CreateFileAttachFolderP(ExemptionId) + "/" + GetUploadFileName(attachmentfiles[attachmentFileCount].Name);
                                 await msTeamsService.UploadFile(GraphService, fileStream, spPath);
                                 fileStream.Close();
-                                medicalAidFileCount++;
+                                attachmentFileCount++;
                             }
 
                             //Affidavit
