@@ -104,7 +104,7 @@ namespace EvtaZa.Pages
             builder.AddAttribute(2, "AllowPaging", true);
             builder.AddAttribute(3, "PageSize", 10);
             builder.AddAttribute(4, "Style", "margin-top:20px");
-            builder.AddAttribute(5, "Data", (IEnumerable<ExemptionApplicant>)exemptions);
+            builder.AddAttribute(5, "Data", exemptions);
             builder.AddAttribute(6, "Columns", (RenderFragment)(columns =>
             {
                 AddColumn(columns, 0, "NameOfApplicant", "Name of Applicant");

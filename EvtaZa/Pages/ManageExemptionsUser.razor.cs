@@ -49,7 +49,7 @@ namespace EvtaZa.Pages
             builder.AddAttribute(7, "AllowPaging", true);
             builder.AddAttribute(8, "PageSize", 10);
             builder.AddAttribute(9, "Style", "margin-top:20px");
-            builder.AddAttribute(10, "Data", (IEnumerable<ExemptionApplicant>)UserExemptions);
+            builder.AddAttribute(10, "Data", UserExemptions);
             builder.AddAttribute(11, "Columns", (RenderFragment)(columns =>
             {
                 AddColumn(columns, 0, "NameOfApplicant", "Name of Applicant");

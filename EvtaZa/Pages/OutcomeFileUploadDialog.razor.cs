@@ -85,7 +85,7 @@ namespace EvtaZa.Pages
             builder.AddAttribute(40, "PageSize", 5);
             // OutcomeFiles can still be null here on the first render after Show, because the
             // reload runs asynchronously.
-            builder.AddAttribute(41, "Data", (IEnumerable<DriveItem>)OutcomeFiles);
+            builder.AddAttribute(41, "Data", OutcomeFiles);
             builder.AddAttribute(42, "Columns", (RenderFragment)(columns =>
             {
                 columns.OpenComponent<RadzenGridColumn<DriveItem>>(43);
@@ -191,9 +191,9 @@ namespace EvtaZa.Pages
         {
             // Must stay the folder path from CreateOutcomesFolderP plus "/" and the file name, or
             // downloads and deletes miss the listed file.
-            string outcomesFolderPath = string.Format("/ExemptionSystem/ExemptionApplicantFiles/{0}-{1}/Outcomes/{2}", NameOfApplicant, ExemptionId, FileName);
+            string outcomesFilePath = string.Format("/ExemptionSystem/ExemptionApplicantFiles/{0}-{1}/Outcomes/{2}", NameOfApplicant, ExemptionId, FileName);
 
-            return outcomesFolderPath;
+            return outcomesFilePath;
         }
 
         /// <summary>

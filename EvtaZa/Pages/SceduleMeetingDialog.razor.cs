@@ -195,7 +195,7 @@ namespace EvtaZa.Pages
             builder.AddAttribute(51, "Orientation", Radzen.Orientation.Vertical);
             // Both text and value are the Email property, so the selection holds only addresses.
             // Names are looked up again at submit time.
-            builder.AddAttribute(52, "Data", (IEnumerable)ApprovedExemptions);
+            builder.AddAttribute(52, "Data", ApprovedExemptions);
             builder.AddAttribute(53, "TextProperty", "Email");
             builder.AddAttribute(54, "ValueProperty", "Email");
             builder.AddAttribute(55, "Value", Emails);
@@ -274,7 +274,7 @@ namespace EvtaZa.Pages
                     // UpdateExemptionStatus is async void, so this loop continues without waiting
                     // for the save. Its errors surface through that method's own notification,
                     // never through the catch here.
-                    UpdateExemptionStatus(e, 7);
+                    UpdateExemptionStatus(e, (int)ExemptionService.ExemptStatuses.MeetingScheduled);
                     // The same instances that were just given the new status id are collected for
                     // the agenda. The PDF therefore sees the updated ExemptionStatusId.
                     Exemptions.Add(e);

@@ -135,7 +135,7 @@ namespace EvtaZa.Pages
             builder.AddAttribute(1, "class", "modal-body");
 
             builder.OpenComponent<EditForm>(2);
-            builder.AddAttribute(3, "Model", (object)scheduleMeetingFormModel);
+            builder.AddAttribute(3, "Model", scheduleMeetingFormModel);
             builder.AddAttribute(4, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleValidSubmit));
             // The EditContext argument is not used. The fields bind straight to
             // scheduleMeetingFormModel, the same object passed as Model.
@@ -198,7 +198,7 @@ namespace EvtaZa.Pages
             builder.AddAttribute(35, "Class", "w-100");
             // RadzenDatePicker is bound through value/valueChanged without a ValueExpression, so
             // these dates take no part in DataAnnotations validation messages.
-            builder.AddAttribute(36, "value", (object)scheduleMeetingFormModel.StartDate);
+            builder.AddAttribute(36, "value", scheduleMeetingFormModel.StartDate);
             builder.AddAttribute(37, "valueChanged", EventCallback.Factory.Create<DateTime>(this, (DateTime value) => { scheduleMeetingFormModel.StartDate = value; }));
             builder.CloseComponent();
             builder.AddMarkupContent(38, "<label for=\"MeetingEndDate\">Meeting End date: </label>");
@@ -208,7 +208,7 @@ namespace EvtaZa.Pages
             builder.AddAttribute(42, "ShowTime", true);
             builder.AddAttribute(43, "HourFormat", "12");
             builder.AddAttribute(44, "Class", "w-100");
-            builder.AddAttribute(45, "value", (object)scheduleMeetingFormModel.EndDate);
+            builder.AddAttribute(45, "value", scheduleMeetingFormModel.EndDate);
             builder.AddAttribute(46, "valueChanged", EventCallback.Factory.Create<DateTime>(this, (DateTime value) => { scheduleMeetingFormModel.EndDate = value; }));
             builder.CloseComponent();
             builder.CloseElement();
@@ -376,7 +376,7 @@ namespace EvtaZa.Pages
                         // UpdateExemptionStatus is async void, so this loop does not wait for the
                         // database updates. Its errors are reported by its own notification, not
                         // by the catch here.
-                        UpdateExemptionStatus(approvedAppplicant, 7);
+                        UpdateExemptionStatus(approvedAppplicant, (int)ExemptionService.ExemptStatuses.MeetingScheduled);
                         Exemptions.Add(approvedAppplicant);
                     }
                 }

@@ -93,7 +93,7 @@ namespace EvtaZa.Pages
             builder.AddAttribute(31, "PageSize", 5);
             // Bound directly to the array, so replacing Meetings and re-rendering is what
             // refreshes the rows.
-            builder.AddAttribute(32, "Data", (IEnumerable<Event>)Meetings);
+            builder.AddAttribute(32, "Data", Meetings);
             builder.AddAttribute(33, "Columns", (RenderFragment)(columns =>
             {
                 columns.OpenComponent<RadzenGridColumn<Event>>(34);

@@ -117,7 +117,7 @@ namespace EvtaZa.Pages
             builder.AddAttribute(33, "PageSize", 5);
             // ExemptionNotes stays null until Show has loaded it, so the grid can receive null on
             // a render that happens before the load finishes.
-            builder.AddAttribute(34, "Data", (IEnumerable<ExemptionNote>)ExemptionNotes);
+            builder.AddAttribute(34, "Data", ExemptionNotes);
             builder.AddAttribute(35, "Columns", (RenderFragment)(columns =>
             {
                 columns.OpenComponent<RadzenGridColumn<ExemptionNote>>(36);
