@@ -268,9 +268,7 @@ namespace EvtaZa.Services
                 _context.ExemptionNote.Add(exemptionNote);
                 _context.SaveChanges();
             }
-            var _out = await Task.FromResult(true);
-
-            return _out;
+            return await Task.FromResult(true);
         }
 
         public async Task<bool> DeleteExemptionNote(int ExemptionNoteId)
@@ -286,9 +284,7 @@ namespace EvtaZa.Services
                 _context.ExemptionNote.Update(exemptionNote);
                 _context.SaveChanges();
             }
-            var _out = await Task.FromResult(true);
-
-            return _out;
+            return await Task.FromResult(true);
         }
 
         #endregion
@@ -383,8 +379,7 @@ namespace EvtaZa.Services
                     isComplete = true;
                 }
             }
-            bool OutComplete = await Task.FromResult(isComplete);
-            return OutComplete;
+            return await Task.FromResult(isComplete);
         }
 
         // possible staff precedents, financial stabilitiy
@@ -451,8 +446,7 @@ namespace EvtaZa.Services
                     }
                 }
             }
-            bool OutComplete = await Task.FromResult(isComplete);
-            return OutComplete;
+            return await Task.FromResult(isComplete);
         }
         #endregion
 
@@ -492,8 +486,7 @@ namespace EvtaZa.Services
                     }
                 }
             }
-            var _out = await Task.FromResult(exemptionHistories.ToArray());
-            return _out;
+            return await Task.FromResult(exemptionHistories.ToArray());
         }
 
         public Task<bool> UpdateExemptionHistory(ExemptionHistory exemptionHistory)
@@ -522,9 +515,7 @@ namespace EvtaZa.Services
                 _context.ExemptionNote.Update(exemptionNote);
                 _context.SaveChanges();
             }
-            var _out = await Task.FromResult(true);
-
-            return _out;
+            return await Task.FromResult(true);
         }
         #endregion
 
@@ -535,8 +526,8 @@ namespace EvtaZa.Services
             List<ExemptionType> exemptionTypes = new List<ExemptionType>();
             using (var _context = new EvtaZaContext())
             {
-                var exemption = _context.ExemptionType;
-                foreach (var type in exemption)
+                var _exemptionTypes = _context.ExemptionType;
+                foreach (var type in _exemptionTypes)
                 {
                     // Only undeleted types are returned, in the order the rows are enumerated.
                     if (!type.IsDeleted)
@@ -582,9 +573,7 @@ namespace EvtaZa.Services
                 _context.LevyNumber.Add(levyNumber);
                 _context.SaveChanges();
             }
-            var _out = await Task.FromResult(true);
-
-            return _out;
+            return await Task.FromResult(true);
         }
 
         // sets IsDeleted to true for the levy number
@@ -600,9 +589,7 @@ namespace EvtaZa.Services
                 _context.LevyNumber.Update(levyNumber);
                 _context.SaveChanges();
             }
-            var _out = await Task.FromResult(true);
-
-            return _out;
+            return await Task.FromResult(true);
         }
 
         public async Task<ExemptionApplicant[]> GetAllExemptionsWithScheduledMeetings()

@@ -130,8 +130,8 @@ namespace EvtaZa.Services
         {
             // The path must include the file name; PUT to Content creates the file or replaces an
             // existing one.
-            var driveItem = GraphService.Groups[GroupID].Drive.Root.ItemWithPath(FolderPath).Content.Request();
-            await driveItem.PutAsync<DriveItem>(FileStream);
+            var request = GraphService.Groups[GroupID].Drive.Root.ItemWithPath(FolderPath).Content.Request();
+            await request.PutAsync<DriveItem>(FileStream);
         }
         public async Task<DriveItem[]> GetFiles(GraphServiceClient GraphService, string FolderPath)
         {
@@ -155,8 +155,8 @@ namespace EvtaZa.Services
         }
         public async Task DeleteFile(GraphServiceClient GraphService, string ItemPath)
         {
-            var driveItem = GraphService.Groups[GroupID].Drive.Root.ItemWithPath(ItemPath).Request();
-            await driveItem.DeleteAsync();
+            var request = GraphService.Groups[GroupID].Drive.Root.ItemWithPath(ItemPath).Request();
+            await request.DeleteAsync();
         }
         public async Task<string> GetFileDownloadUrl(GraphServiceClient GraphService, string ItemPath)
         {
@@ -207,7 +207,7 @@ namespace EvtaZa.Services
 
                 // The save result is ignored, so a meeting can exist in the calendar with no
                 // database row.
-                var roleresult = await _scheduleMeetingService.CreateScheduleTeamsMeeting(scheduleMeeting);
+                await _scheduleMeetingService.CreateScheduleTeamsMeeting(scheduleMeeting);
             }
         }
         public async Task<Event[]> GetMeetings(GraphServiceClient GraphService)
@@ -216,12 +216,12 @@ namespace EvtaZa.Services
             var EventsList = new List<Event>();
             while (events != null)
             {
-                foreach (var driveItem in events)
+                foreach (var calendarEvent in events)
                 {
                     // Keeps non-cancelled events starting now or later; Graph's start string is
                     // taken in the time zone it comes with and compared in UTC.
-                    if (driveItem.IsCancelled != true && DateTime.Compare(TimeZoneInfo.ConvertTimeToUtc(Convert.ToDateTime(driveItem.Start.DateTime), TimeZoneInfo.FindSystemTimeZoneById(driveItem.Start.TimeZone)), DateTime.UtcNow) >= 0)
-                        EventsList.Add(driveItem);
+                    if (calendarEvent.IsCancelled != true && DateTime.Compare(TimeZoneInfo.ConvertTimeToUtc(Convert.ToDateTime(calendarEvent.Start.DateTime), TimeZoneInfo.FindSystemTimeZoneById(calendarEvent.Start.TimeZone)), DateTime.UtcNow) >= 0)
+                        EventsList.Add(calendarEvent);
                 }
                 // Graph returns the events a page at a time.
                 events = events.NextPageRequest == null ? null : await events.NextPageRequest.GetAsync();

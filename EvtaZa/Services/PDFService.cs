@@ -60,8 +60,7 @@ namespace EvtaZa.Services
                 // First throws if the template row is missing.
                 templateHtml = _context.TemplateHTML.Where(x => x.HTMLDescription == "Exemption_Applicant_Entry").First().HtmlString;
             }
-            string t = await Task.FromResult(templateHtml);
-            return t;
+            return await Task.FromResult(templateHtml);
         }
         public async Task<string> GetApplicationReasonHtml()
         {
@@ -70,8 +69,7 @@ namespace EvtaZa.Services
             {
                 templateHtml = _context.TemplateHTML.Where(x => x.HTMLDescription == "Exemption_Application_Reason").First().HtmlString;
             }
-            string t = await Task.FromResult(templateHtml);
-            return t;
+            return await Task.FromResult(templateHtml);
         }
         public void CreatePdf(string html, string path)
         {
@@ -79,10 +77,9 @@ namespace EvtaZa.Services
             {
                 ConverterProperties converterProperties = new ConverterProperties();
                 converterProperties.SetBaseUri(Path.GetFullPath(Path.Combine("HtmlTemplates", "AgendaTemplate", "TemplateImages") + Path.DirectorySeparatorChar));
-                string strHtml = html;
                 // The FileStream is disposed even when the conversion throws.
                 using var pdfStream = new FileStream(path, FileMode.Create);
-                HtmlConverter.ConvertToPdf(strHtml, pdfStream, converterProperties);
+                HtmlConverter.ConvertToPdf(html, pdfStream, converterProperties);
             }
             catch (Exception e)
             {
