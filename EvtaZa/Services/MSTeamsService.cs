@@ -112,8 +112,8 @@ namespace EvtaZa.Services
                 }
                 if (subfolder == null)
                 {
-                    var subParentfolder = Parentfolder.Children.Request();
-                    var subNewfoldeitem = await subParentfolder.AddAsync(new DriveItem()
+                    var childrenRequest = Parentfolder.Children.Request();
+                    await childrenRequest.AddAsync(new DriveItem()
                     {
                         Name = folder,
                         Folder = new Folder()
@@ -136,15 +136,15 @@ namespace EvtaZa.Services
         public async Task<DriveItem[]> GetFiles(GraphServiceClient GraphService, string FolderPath)
         {
             // Graph returns the children a page at a time; every page is read.
-            var drivewithpath = (await GraphService.Groups[GroupID].Drive.Root.ItemWithPath(FolderPath).Children.Request().GetAsync());
+            var childrenPage = (await GraphService.Groups[GroupID].Drive.Root.ItemWithPath(FolderPath).Children.Request().GetAsync());
             var FileList = new List<DriveItem>();
-            while (drivewithpath != null)
+            while (childrenPage != null)
             {
-                foreach (var driveItem in drivewithpath)
+                foreach (var driveItem in childrenPage)
                 {
                     FileList.Add(driveItem);
                 }
-                drivewithpath = drivewithpath.NextPageRequest == null ? null : await drivewithpath.NextPageRequest.GetAsync();
+                childrenPage = childrenPage.NextPageRequest == null ? null : await childrenPage.NextPageRequest.GetAsync();
             }
             return FileList.ToArray();
         }

@@ -95,7 +95,7 @@ namespace JallaNo.Pages
             builder.AddAttribute(2, "AllowPaging", true);
             builder.AddAttribute(3, "PageSize", 5);
             builder.AddAttribute(4, "ShowPagingSummary", true);
-            builder.AddAttribute(5, "Data", (IEnumerable<DisputeAward>)awards);
+            builder.AddAttribute(5, "Data", awards);
             // Radzen 3's pager below the rows keeps a stale count after a page change and hides itself.
             builder.AddAttribute(6, "PagerPosition", PagerPosition.Top);
             builder.AddAttribute(7, "Columns", (RenderFragment)(columns =>
